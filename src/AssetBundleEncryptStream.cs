@@ -1,0 +1,48 @@
+using System.IO;
+
+/// <summary>
+/// A FileStream that XORs every byte with a one-byte key. The same operation both masks and
+/// unmasks.
+/// </summary>
+public class AssetBundleEncryptStream : FileStream
+{
+	private byte key;
+
+	public AssetBundleEncryptStream(byte key, string path, FileMode mode, FileAccess access, FileShare share, int bufferSize, bool useAsync)
+		: base(path, mode, access, share, bufferSize, useAsync)
+	{
+		this.key = key;
+	}
+
+	public AssetBundleEncryptStream(byte key, string path, FileMode mode)
+		: base(path, mode)
+	{
+		this.key = key;
+	}
+
+	/// <summary>
+	/// The whole array is XORed, not just offset..offset+count. Bytes outside the read range are
+	/// changed too.
+	/// </summary>
+	public override int Read(byte[] array, int offset, int count)
+	{
+		int result = base.Read(array, offset, count);
+		for (int i = 0; i < array.Length; i++)
+		{
+			array[i] ^= key;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// XORs the caller's array in place before writing, so the caller's buffer is left masked.
+	/// </summary>
+	public override void Write(byte[] array, int offset, int count)
+	{
+		for (int i = 0; i < array.Length; i++)
+		{
+			array[i] ^= key;
+		}
+		base.Write(array, offset, count);
+	}
+}

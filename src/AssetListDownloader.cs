@@ -1,0 +1,296 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class AssetListDownloader : CustomYieldInstruction
+{
+	private uint mTotalSize;
+
+	private float mMaxWaitingTime;
+
+	private float mBeginTime;
+
+	private uint mInitSize;
+
+	private bool mStarted;
+
+	private uint mDownloadSpeed;
+
+	private bool mIsNetworkLost;
+
+	private float mLoadSpeedZeroTime;
+
+	private HashSet<AssetBundleFileInfo> mABCacheInfoList = new HashSet<AssetBundleFileInfo>();
+
+	private bool mKeepWaiting = true;
+
+	public bool isNetworkLost => mIsNetworkLost;
+
+	public uint totalSize => mTotalSize - mInitSize;
+
+	public uint downloadSpeed => mDownloadSpeed;
+
+	/// <summary>
+	/// Rounds to 2 places in MiB; 512 KiB gives 0.5, shown as 512K, and 3 MiB shows as 3M.
+	/// </summary>
+	public static string GetTotalSizeInString(uint totalSize)
+	{
+		float num = Util.FloatPrecision((float)totalSize / 1048576f, 2);
+		if (num > 1f)
+		{
+			return num + "M";
+		}
+		return num * 1024f + "K";
+	}
+
+	/// <summary>
+	/// Whole seconds, dividing remaining bytes by bytes per second; it is 0 when speed or size is
+	/// unknown.
+	/// </summary>
+	public int GetEstimateTime()
+	{
+		if (downloadSpeed > 0 && totalSize > 0)
+		{
+			return (int)(totalSize / downloadSpeed);
+		}
+		return 0;
+	}
+
+	public void SetMaxWaitingTime(float maxWaitingTime)
+	{
+		mMaxWaitingTime = maxWaitingTime;
+		mBeginTime = Time.realtimeSinceStartup;
+	}
+
+	public void LoadAssetList(string name)
+	{
+	}
+
+	/// <summary>
+	/// Must be called before waiting, or keepWaiting logs an error and ends at once. mInitSize
+	/// holds bytes already on disk, so progress counts only new bytes.
+	/// </summary>
+	public void DownloadStart()
+	{
+		mStarted = true;
+		SetMaxWaitingTime(300f);
+		foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+		{
+			// Sizes are summed in uint, so totals over 4 GiB wrap.
+			mTotalSize += (uint)mABCacheInfo.size;
+			mABCacheInfo.InitDownloadStatus();
+		}
+		mInitSize = GetCurSize();
+	}
+
+	private System.Collections.IEnumerator CoDownloadStart()
+	{
+		foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+		{
+			if (mABCacheInfo.downloadStatus != AssetBundleFileInfo.EDownloadStatus.LoadSuccess)
+			{
+				if (mIsNetworkLost)
+				{
+					mABCacheInfo.CancelLoading();
+				}
+				else
+				{
+					mABCacheInfo.DownloadStart();
+					// Starts are spaced 0.1 s apart.
+					yield return new WaitForSeconds(0.1f);
+				}
+			}
+		}
+	}
+
+	private System.Collections.IEnumerator CoUpdateDownloadSpeed()
+	{
+		uint lastSize = GetCurSize();
+		while (!IsAllFinished())
+		{
+			yield return new WaitForSeconds(1f);
+			uint curSize = GetCurSize();
+			// Bytes gained over the last second; uint subtraction wraps if the loaded size
+			// shrinks.
+			mDownloadSpeed = curSize - lastSize;
+			lastSize = curSize;
+			if (mDownloadSpeed == 0)
+			{
+				mLoadSpeedZeroTime += 1f;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Every 2 s with no progress it chooses: finish if everything is loaded, wait out a lost
+	/// connection, or force retries.
+	/// </summary>
+	private System.Collections.IEnumerator CoCheckNetConnectState()
+	{
+		uint prevSize = GetCurSize();
+		bool isZeroProgress = false;
+		while (!IsAllFinished())
+		{
+			yield return new WaitForSeconds(2f);
+			uint curSize = GetCurSize();
+			if (curSize == prevSize)
+			{
+				isZeroProgress = true;
+			}
+			else
+			{
+				isZeroProgress = false;
+			}
+			prevSize = curSize;
+			if (!isZeroProgress)
+			{
+				continue;
+			}
+			if (curSize == mTotalSize)
+			{
+				mKeepWaiting = false;
+				break;
+			}
+			if (!AssetBundleCatalogMgr.IsNetConnected())
+			{
+				mIsNetworkLost = true;
+				foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+				{
+					mABCacheInfo.CancelLoading();
+				}
+				int accumWaitingTime = 0;
+				bool msgWindowIsVisible = false;
+				while (mIsNetworkLost)
+				{
+					if (AssetBundleCatalogMgr.IsNetConnected())
+					{
+						mIsNetworkLost = false;
+						foreach (AssetBundleFileInfo mABCacheInfo2 in mABCacheInfoList)
+						{
+							// After reconnecting, every file gets 5 retries again and restarts.
+							mABCacheInfo2.retryCount = 5;
+							mABCacheInfo2.DownloadStart();
+						}
+						if (msgWindowIsVisible)
+						{
+							msgWindowIsVisible = false;
+						}
+						break;
+					}
+					Debug.LogError("CoCheckNetConnectState net disconnected");
+					int num = accumWaitingTime;
+					accumWaitingTime = num + 1;
+					yield return new WaitForSeconds(1f);
+					// Marks the message window visible after 30 s offline.
+					if (accumWaitingTime == 30)
+					{
+						msgWindowIsVisible = true;
+					}
+				}
+				continue;
+			}
+			bool retry = false;
+			foreach (AssetBundleFileInfo mABCacheInfo3 in mABCacheInfoList)
+			{
+				if (mABCacheInfo3.downloadStatus == AssetBundleFileInfo.EDownloadStatus.Loading)
+				{
+					mABCacheInfo3.CancelLoading();
+					mABCacheInfo3.Retry();
+					retry = true;
+				}
+				// Stalled downloads are cancelled and retried; failed ones retry only while
+				// retries remain. When none remain the wait ends, even if incomplete.
+				if (mABCacheInfo3.downloadStatus == AssetBundleFileInfo.EDownloadStatus.LoadFailed && mABCacheInfo3.retryCount > 0)
+				{
+					mABCacheInfo3.Retry();
+					retry = true;
+				}
+			}
+			if (!retry)
+			{
+				mKeepWaiting = false;
+				break;
+			}
+		}
+	}
+
+	public bool IsAllFinished()
+	{
+		return mInitSize == mTotalSize;
+	}
+
+	private void PreloadAsset(string key)
+	{
+		// This key is never added for preload.
+		if (!(key == "RPGAudioController_prefab"))
+		{
+			AssetBundleFileInfo assetBundleFileInfo = SingletonObject<StreamMgr>.Get().GetAssetBundleFileInfo(key);
+			if (assetBundleFileInfo != null)
+			{
+				if (assetBundleFileInfo.IsAssetNeedDownload())
+				{
+					mABCacheInfoList.Add(assetBundleFileInfo);
+				}
+				foreach (AssetBundleFileInfo dep in assetBundleFileInfo.depList)
+				{
+					if (dep.IsAssetNeedDownload())
+					{
+						mABCacheInfoList.Add(dep);
+					}
+				}
+			}
+		}
+	}
+
+	private uint GetCurSize()
+	{
+		uint num = 0u;
+		foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+		{
+			num += (uint)mABCacheInfo.GetLoadedSize();
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// Also ticks each file's download, so waiting on this object drives the transfers.
+	/// </summary>
+	public override bool keepWaiting
+	{
+		get
+		{
+			if (!mStarted)
+			{
+				Debug.LogError("AssetListDownloader should call [DownloadStart] first");
+				return false;
+			}
+			foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+			{
+				mABCacheInfo.DownloadUpdate();
+			}
+			return mKeepWaiting;
+		}
+	}
+
+	public float percent
+	{
+		get
+		{
+			if (mABCacheInfoList.Count > 0)
+			{
+				// Progress counts only bytes gained since DownloadStart; when nothing needed
+				// downloading it reports 1, and with no files 0.
+				if (mInitSize < mTotalSize)
+				{
+					uint curSize = GetCurSize();
+					float num = 1048576f;
+					_ = (float)curSize / num;
+					_ = (float)mTotalSize / num;
+					_ = (float)mInitSize / num;
+					return (float)(curSize - mInitSize) / (float)(mTotalSize - mInitSize);
+				}
+				return 1f;
+			}
+			return 0f;
+		}
+	}
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class AsyncAssetPreloaderList : CustomYieldInstruction
+{
+	private List<AssetBundleCacheInfo> mABCacheInfoList = new List<AssetBundleCacheInfo>();
+
+	private float mTotalSize;
+
+	private float mMaxWaitingTime;
+
+	private float mBeginTime;
+
+	public void SetMaxWaitingTime(float maxWaitingTime)
+	{
+		mMaxWaitingTime = maxWaitingTime;
+		mBeginTime = UnityEngine.Time.realtimeSinceStartup;
+	}
+
+	public override bool keepWaiting
+	{
+		get
+		{
+			// A max waiting time of 0 or less means no timeout.
+			if (mMaxWaitingTime > 0f && UnityEngine.Time.realtimeSinceStartup - mBeginTime > mMaxWaitingTime)
+			{
+				return false;
+			}
+			foreach (AssetBundleCacheInfo mABCacheInfo in mABCacheInfoList)
+			{
+				if (mABCacheInfo.status == EAssetBundleLoadStatus.Loading)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+	}
+
+	public float percent
+	{
+		get
+		{
+			if (mABCacheInfoList.Count > 0)
+			{
+				int num = 0;
+				foreach (AssetBundleCacheInfo mABCacheInfo in mABCacheInfoList)
+				{
+					num += mABCacheInfo.GetLoadedSize();
+				}
+				// mTotalSize is never set in this class, so it stays 0 here.
+				return (float)num / mTotalSize;
+			}
+			return 0f;
+		}
+	}
+}
