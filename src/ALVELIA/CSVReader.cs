@@ -82,9 +82,8 @@ namespace ALVELIA
                     return i;
                 }
             }
-            // An unknown column name gives index 0, so the first column's value is read instead;
-            // the -1 check in GetRowValue never matches.
-            return 0;
+            // An unknown column name gives -1, which GetRowValue reads as an empty value.
+            return -1;
         }
 
         public string GetRowValue(int i, string name)
