@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test gets a fresh engine stand-in (no objects, prefs or queued continuations), its own
+/// temporary data, streaming and persistent folders, and AppSetting's caches emptied.
+/// </summary>
+public abstract class HostTest : IDisposable
+{
+	protected readonly string temp = Directory.CreateTempSubdirectory("client-test-").FullName;
+	protected readonly List<string> errors = new List<string>();
+
+	protected HostTest()
+	{
+		Host.Reset();
+		Application.dataPath = temp + "/Assets";
+		Application.streamingAssetsPath = temp + "/Assets/StreamingAssets";
+		Application.persistentDataPath = temp + "/persistent";
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Directory.CreateDirectory(temp + "/Assets/Resources");
+		File.Copy(AppContext.BaseDirectory + "Assets/Resources/clientsetting.txt", temp + "/Assets/Resources/clientsetting.txt");
+		var flags = BindingFlags.Static | BindingFlags.NonPublic;
+		foreach (var name in new[] { "mChannelName", "mLocalVersion", "mCDN", "mClientSetting" })
+			typeof(AppSetting).GetField(name, flags).SetValue(null, null);
+		typeof(AppSetting).GetField("sdk", flags).SetValue(null, "");
+		typeof(AppSetting).GetField("sdkDebugMode", flags).SetValue(null, -1);
+		((List<string>)typeof(AppSetting).GetField("mCDNList", flags).GetValue(null)).Clear();
+		AppSetting.assetBackgroundLoad = true;
+		Application.logMessageReceived += OnLog;
+	}
+
+	private void OnLog(string condition, string stackTrace, LogType type)
+	{
+		if (type == LogType.Error || type == LogType.Exception) errors.Add(condition);
+	}
+
+	protected void WriteResource(string name, string text) => File.WriteAllText(temp + "/Assets/Resources/" + name, text);
+
+	public void Dispose()
+	{
+		Application.logMessageReceived -= OnLog;
+		Host.Reset();
+		try { Directory.Delete(temp, true); } catch (IOException) { }
+	}
+}
