@@ -283,7 +283,7 @@ public class AssetBundleCacheMgr : SingletonObject<AssetBundleCacheMgr>, IAssetB
         string fileUrl = "";
         if (isInPkg)
         {
-            fileUrl = string.Format("{0}/Assets/{1}", UnityEngine.Application.streamingAssetsPath, cacheInfo.fileInfo.fileNameWithMd5);
+            fileUrl = string.Format("{0}/LocalAssets/{1}", UnityEngine.Application.streamingAssetsPath, cacheInfo.fileInfo.fileNameWithMd5);
         }
         else
         {

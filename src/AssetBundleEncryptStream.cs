@@ -21,13 +21,12 @@ public class AssetBundleEncryptStream : FileStream
 	}
 
 	/// <summary>
-	/// The whole array is XORed, not just offset..offset+count. Bytes outside the read range are
-	/// changed too.
+	/// Only the bytes read, offset..offset+result, are XORed.
 	/// </summary>
 	public override int Read(byte[] array, int offset, int count)
 	{
 		int result = base.Read(array, offset, count);
-		for (int i = 0; i < array.Length; i++)
+		for (int i = offset; i < offset + result; i++)
 		{
 			array[i] ^= key;
 		}
@@ -39,7 +38,7 @@ public class AssetBundleEncryptStream : FileStream
 	/// </summary>
 	public override void Write(byte[] array, int offset, int count)
 	{
-		for (int i = 0; i < array.Length; i++)
+		for (int i = offset; i < offset + count; i++)
 		{
 			array[i] ^= key;
 		}

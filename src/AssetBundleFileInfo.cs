@@ -244,8 +244,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     }
 
     /// <summary>
-    /// num2 is overwritten on each loop, not summed. The result reflects only the last dependency
-    /// against the total size.
+    /// Loaded bytes of the dependencies against the total size, this bundle's own included.
     /// </summary>
     public float percent
     {
@@ -258,11 +257,11 @@ public class AssetBundleFileInfo : CustomYieldInstruction
                 num += dep.size;
                 if (dep.webRequest != null)
                 {
-                    num2 = (int)dep.webRequest.downloadedBytes;
+                    num2 += (int)dep.webRequest.downloadedBytes;
                 }
                 else
                 {
-                    num2 = dep.size;
+                    num2 += dep.size;
                 }
             }
             return (float)num2 / (float)num;

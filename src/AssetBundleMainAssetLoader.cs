@@ -42,8 +42,7 @@ public class AssetBundleMainAssetLoader : AssetBundleLoader, IAssetBundleLoader
 	}
 
 	/// <summary>
-	/// Divides by the dependency count alone, so it can exceed 1, and yields NaN or infinity when
-	/// there are no dependencies.
+	/// Loaded bundles against the main bundle plus its dependencies.
 	/// </summary>
-	public float percent => (float)loadedDepAB.Count / (float)fileInfo.depAssetIndexList.Count;
+	public float percent => (float)loadedDepAB.Count / (float)(fileInfo.depAssetIndexList.Count + 1);
 }

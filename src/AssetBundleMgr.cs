@@ -96,8 +96,15 @@ public class AssetBundleMgr : SingletonObject<AssetBundleMgr>
 		AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(name);
 		if (assetBundleFileInfo != null)
 		{
-			// Returns a fresh loader that is not stored in the dictionary and has no fileInfo.
-			return new AssetBundleMainAssetLoader();
+			value = new AssetBundleMainAssetLoader();
+			value.fileInfo = assetBundleFileInfo;
+			mAssetBundleMainAssetLoaderList.Add(name, value);
+			SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(assetBundleFileInfo, value, isSync);
+			foreach (AssetBundleFileInfo dep in assetBundleFileInfo.depList)
+			{
+				SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(dep, value, isSync);
+			}
+			return value;
 		}
 		UnityEngine.Debug.LogErrorFormat("AssetBundleMgr LoadAssetBundle:{0}, file info not found", name);
 		return null;

@@ -25,7 +25,8 @@ namespace UnityEngine
         public static AssetBundle LoadFromStream(Stream stream)
         {
             var copy = new MemoryStream();
-            stream.CopyTo(copy);
+            var buffer = new byte[4096];
+            for (int n; (n = stream.Read(buffer, 0, buffer.Length)) > 0;) copy.Write(buffer, 0, n);
             copy.Position = 0;
             try
             {
