@@ -15,6 +15,8 @@ public abstract class HostTest : IDisposable
 {
 	protected readonly string temp = Directory.CreateTempSubdirectory("client-test-").FullName;
 	protected readonly List<string> errors = new List<string>();
+	protected readonly SamplePackage package;
+	protected Stubs.CdnServer cdn;
 
 	protected HostTest()
 	{
@@ -33,6 +35,23 @@ public abstract class HostTest : IDisposable
 		((List<string>)typeof(AppSetting).GetField("mCDNList", flags).GetValue(null)).Clear();
 		AppSetting.assetBackgroundLoad = true;
 		Application.logMessageReceived += OnLog;
+		package = new SamplePackage(temp);
+	}
+
+	/// <summary>The CDN stand-in serving the package's CDN folder, set as AppSetting's CDN.</summary>
+	protected void StartCdn()
+	{
+		Directory.CreateDirectory(package.cdnRoot);
+		cdn = new Stubs.CdnServer(package.cdnRoot);
+		AppSetting.GetCDN();
+		AppSetting.SetCDN(cdn.url);
+	}
+
+	protected static Dictionary<string, string> Assets(params string[] nameThenText)
+	{
+		var assets = new Dictionary<string, string>();
+		for (int i = 0; i < nameThenText.Length; i += 2) assets[nameThenText[i]] = nameThenText[i + 1];
+		return assets;
 	}
 
 	private void OnLog(string condition, string stackTrace, LogType type)
@@ -46,6 +65,7 @@ public abstract class HostTest : IDisposable
 	{
 		Application.logMessageReceived -= OnLog;
 		Host.Reset();
+		cdn?.Dispose();
 		try { Directory.Delete(temp, true); } catch (IOException) { }
 	}
 }

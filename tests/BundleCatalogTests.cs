@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+using Crypt = AssetBundleFileInfo.EscryptType;
+
+public class BundleCatalogTests : HostTest
+{
+	private readonly AssetBundleFileInfo common, ui, icons;
+
+	public BundleCatalogTests()
+	{
+		StartCdn();
+		AppSetting.LoadClientSettingList();
+		// No background prefetch racing the catalog's own downloads for the cache file.
+		AppSetting.assetBackgroundLoad = false;
+		common = package.AddBundle("common.assetbundle", Assets("shared.txt", "shared"), shipped: true);
+		ui = package.AddBundle("ui/main.assetbundle", Assets("title.txt", "Title"), false, deps: common);
+		icons = package.AddBundle("icons.assetbundle", Assets("icon.txt", "Icon"), false, deps: common);
+	}
+
+	private AssetBundleCatalogMgr LoadCatalog()
+	{
+		package.Write();
+		new GameObject("Assets").AddComponent<AssetBundleMgr>();
+		return SingletonObject<AssetBundleCatalogMgr>.Get();
+	}
+
+	private static T Await<T>(Task<T> task)
+	{
+		Assert.True(Host.RunUntil(() => task.IsCompleted));
+		return task.Result;
+	}
+
+	[Fact]
+	public void BundlesLoadFromPackageCdnAndCache()
+	{
+		AssetBundleCatalogMgr catalog = LoadCatalog();
+		Assert.Same(catalog.FindInfo("ui/main.assetbundle"), catalog.FindInfo("UI/Main.assetbundle"));
+
+		AssetBundleFileInfo main = catalog.LoadAssetBundleSync("ui/main.assetbundle");
+		Assert.Equal("Title", main.assetBundle.LoadAsset<TextAsset>("title").text);
+		Assert.Equal("shared", main.depList[0].assetBundle.LoadAsset<TextAsset>("shared.txt").text);
+		Assert.True(File.Exists(AssetBundleFileInfo.GetDiskFileUrl(ui.md5)));
+
+		AssetBundleFileInfo icon = Await(catalog.LoadAssetBundleAsync("icons.assetbundle"));
+		Assert.Equal("Icon", icon.assetBundle.LoadAsset<TextAsset>("icon").text);
+
+		// Once cached, the CDN is not needed any more.
+		cdn.Stop();
+		catalog.Clear();
+		Assert.Null(main.assetBundle);
+		Assert.NotNull(catalog.LoadAssetBundleSync("ui/main.assetbundle"));
+		Assert.NotNull(Await(catalog.LoadAssetBundleAsync("icons.assetbundle")));
+	}
+
+	[Fact]
+	public void OffsetAndXorBundlesLoad()
+	{
+		package.AddBundle("offset.assetbundle", Assets("a.txt", "offset"), true, Crypt.Offset, 7);
+		package.AddBundle("xor.assetbundle", Assets("b.txt", "xor"), true, Crypt.Xor, 0x5a);
+		package.AddBundle("xorcdn.assetbundle", Assets("c.txt", "xor cdn"), false, Crypt.Xor, 0x33);
+		AssetBundleCatalogMgr catalog = LoadCatalog();
+
+		Assert.Equal("offset", catalog.LoadAssetBundleSync("offset.assetbundle").assetBundle.LoadAsset<TextAsset>("a").text);
+		Assert.Equal("xor", catalog.LoadAssetBundleSync("xor.assetbundle").assetBundle.LoadAsset<TextAsset>("b").text);
+		Assert.Equal("xor cdn", Await(catalog.LoadAssetBundleAsync("xorcdn.assetbundle")).assetBundle.LoadAsset<TextAsset>("c").text);
+	}
+
+	[Fact]
+	public void WrongMd5IsRetriedAndUnknownNamesGiveNull()
+	{
+		SamplePackage.Put(package.CdnAssetPath(icons), new byte[] { 1, 2, 3 });
+		AssetBundleCatalogMgr catalog = LoadCatalog();
+
+		Assert.Null(Await(catalog.LoadAssetBundleAsync("icons.assetbundle")));
+		Assert.Equal(0, catalog.FindInfo("icons.assetbundle").retryCount);
+		Assert.Contains(errors, e => e.Contains("MD5 not equal"));
+		Assert.Null(catalog.LoadAssetBundleSync("missing.assetbundle"));
+		Assert.Null(Await(catalog.LoadAssetBundleAsync("missing.assetbundle")));
+	}
+
+	[Fact]
+	public void ReleaseUnusedKeepsWhatWasAskedForSince()
+	{
+		AssetBundleCatalogMgr catalog = LoadCatalog();
+		AssetBundleFileInfo main = catalog.LoadAssetBundleSync("ui/main.assetbundle");
+		AssetBundleFileInfo icon = catalog.LoadAssetBundleSync("icons.assetbundle");
+		catalog.ReleaseUnused();
+		Assert.NotNull(main.assetBundle);
+
+		catalog.LoadAssetBundleSync("icons.assetbundle");
+		catalog.ReleaseUnused();
+		Assert.Null(main.assetBundle);
+		Assert.NotNull(icon.assetBundle);
+		Assert.NotNull(main.depList[0].assetBundle);
+	}
+
+	[Fact]
+	public void PopHandsOutEachUncachedEntryOnce()
+	{
+		AppSetting.assetBackgroundLoad = true;
+		AssetBundleCatalogMgr catalog = LoadCatalog();
+		var popped = new List<string>();
+		for (AssetBundleFileInfo info; (info = catalog.PopUnloadedFileInfo()) != null;) popped.Add(info.fileName);
+		Assert.Equal(new[] { "ui/main.assetbundle", "icons.assetbundle" }, popped);
+
+		AppSetting.assetBackgroundLoad = false;
+		Assert.Null(LoadCatalogAgain().PopUnloadedFileInfo());
+	}
+
+	private AssetBundleCatalogMgr LoadCatalogAgain()
+	{
+		Host.Reset();
+		return LoadCatalog();
+	}
+
+	[Fact]
+	public void WithoutACatalogNothingIsFound()
+	{
+		new GameObject("Assets").AddComponent<AssetBundleMgr>();
+		Assert.Null(SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo("ui/main.assetbundle"));
+		Assert.Contains(errors, e => e.Contains("catalog not found"));
+	}
+}
