@@ -57,6 +57,9 @@ public class AssetBundleStream : BaseStream
 
 	public void _LoadSceneAsync(AsyncBundleSceneLoader sceneLoader, string key)
 	{
+		sceneLoader.mMainAssetLoader = GetAssetBundleFileInfo(key);
+		sceneLoader.mMainAssetLoader?.LoadAllDependencies();
+		SingletonObject<StreamMgr>.Get().StartCoroutine(CoLoadScene(sceneLoader, key));
 	}
 
 	/// <summary>
@@ -152,6 +155,16 @@ public class AssetBundleStream : BaseStream
 			return SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(bundleName) != null;
 		}
 		return false;
+	}
+
+	public override AssetBundleFileInfo GetAssetBundleFileInfo(string key)
+	{
+		BundleAssetInfo streamName = mBundleAssets.GetStreamName(key);
+		if (streamName == null)
+		{
+			return null;
+		}
+		return SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(streamName.bundleName + EXT);
 	}
 
 	public override Coroutine LoadLuaScripts(float basePercent, float totalPercent, Action<float, float, float> cb, List<TextAsset> luaList)

@@ -61,8 +61,25 @@ public class AssetListDownloader : CustomYieldInstruction
 		mBeginTime = Time.realtimeSinceStartup;
 	}
 
+	/// <summary>
+	/// Preloads the keys that the recorded list of this key loaded within the preload time.
+	/// </summary>
 	public void LoadAssetList(string name)
 	{
+		TextAsset textAsset = SingletonObject<StreamMgr>.Get().stream.GetAsset<TextAsset>(name);
+		if (textAsset == null)
+		{
+			return;
+		}
+		ALVELIA.AssetRecordList.Info info = ALVELIA.AssetRecordList.commonParser;
+		foreach (string line in textAsset.text.Split('\n'))
+		{
+			info.Parse(line.Trim());
+			if (info.key != "" && info.time <= ALVELIA.AssetRecordList.GetPreloadTime())
+			{
+				PreloadAsset(info.key);
+			}
+		}
 	}
 
 	/// <summary>
@@ -80,6 +97,10 @@ public class AssetListDownloader : CustomYieldInstruction
 			mABCacheInfo.InitDownloadStatus();
 		}
 		mInitSize = GetCurSize();
+		mKeepWaiting = !IsAllFinished();
+		SingletonObject<StreamMgr>.Get().StartCoroutine(CoDownloadStart());
+		SingletonObject<StreamMgr>.Get().StartCoroutine(CoUpdateDownloadSpeed());
+		SingletonObject<StreamMgr>.Get().StartCoroutine(CoCheckNetConnectState());
 	}
 
 	private System.Collections.IEnumerator CoDownloadStart()
