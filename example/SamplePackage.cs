@@ -66,6 +66,15 @@ public sealed class SamplePackage
 		return info;
 	}
 
+	/// <summary>
+	/// The shipped Bundles.assetbundle holding the bundle_assets map, a "key|name|ext|Bundles/bundle"
+	/// line a key.
+	/// </summary>
+	public AssetBundleFileInfo AddKeyMap(params string[] lines)
+	{
+		return AddBundle("Bundles.assetbundle", new Dictionary<string, string> { ["bundle_assets.txt"] = string.Join("\n", lines) }, true);
+	}
+
 	/// <summary>Where the CDN serves a bundle for the debug channel.</summary>
 	public string CdnAssetPath(AssetBundleFileInfo info) => cdnRoot + "/debug/pc/asset/" + info.GetFileNameWithMd5();
 

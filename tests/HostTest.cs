@@ -15,6 +15,7 @@ public abstract class HostTest : IDisposable
 {
 	protected readonly string temp = Directory.CreateTempSubdirectory("client-test-").FullName;
 	protected readonly List<string> errors = new List<string>();
+	protected readonly List<string> logs = new List<string>();
 	protected readonly SamplePackage package;
 	protected Stubs.CdnServer cdn;
 
@@ -56,6 +57,7 @@ public abstract class HostTest : IDisposable
 
 	private void OnLog(string condition, string stackTrace, LogType type)
 	{
+		logs.Add(condition);
 		if (type == LogType.Error || type == LogType.Exception) errors.Add(condition);
 	}
 

@@ -1,0 +1,87 @@
+using System.Threading.Tasks;
+using ALVELIA;
+using UnityEngine;
+using Xunit;
+
+public class AssetKeyTests : HostTest
+{
+	public AssetKeyTests()
+	{
+		StartCdn();
+		AppSetting.assetBackgroundLoad = false;
+		package.AddKeyMap("Title_txt|title|txt|Bundles/ui/main", "Battle_unity|Battle|unity|Bundles/@scenes/battle", "Gone_txt|gone|txt|Bundles/gone");
+		var common = package.AddBundle("common.assetbundle", Assets("shared.txt", "shared"), true);
+		package.AddBundle("ui/main.assetbundle", Assets("title.txt", "Title"), false, deps: common);
+		package.AddBundle("scenes/battle.assetbundle", Assets("Assets/Scenes/Battle.unity", "scene"), false, deps: common);
+		package.AddBundle("lua.assetbundle", Assets("main_lua.txt", "print(1)"), true);
+		package.Write();
+		var go = new GameObject("Root");
+		go.AddComponent<AssetBundleMgr>();
+		go.AddComponent<StreamMgr>();
+		AppSetting.LoadClientSettingList();
+	}
+
+	private static BaseStream Stream => SingletonObject<StreamMgr>.Get().stream;
+
+	private static T Await<T>(Task<T> task)
+	{
+		Assert.True(Host.RunUntil(() => task.IsCompleted, 10));
+		return task.Result;
+	}
+
+	[Fact]
+	public void AssetsByKeyComeFromTheirBundles()
+	{
+		Assert.IsType<AssetBundleStream>(Stream);
+		Assert.Equal("Title", Stream.GetAsset<TextAsset>("Title_txt").text);
+		Stream.UnloadAll();
+		Assert.Equal("Title", Await(Stream.GetAssetAsync<TextAsset>("Title_txt")).text);
+		Assert.Equal("print(1)", Stream.GetLuaAsset("main_lua").text);
+		Assert.True(Await(Stream.IsAssetExistsAsync("Title_txt")));
+		Assert.False(Await(Stream.IsAssetExistsAsync("Other_txt")));
+		Assert.False(Await(Stream.IsAssetExistsAsync("")));
+		Assert.False(Await(Stream.IsAssetExistsAsync("Gone_txt")));
+		Assert.Null(Stream.GetAsset<TextAsset>("Other_txt"));
+		Assert.Equal(Util.MD5Service("title_txt"), Stream.GetSpecialStreamName("Title_TXT"));
+		Assert.Equal("ui/main.assetbundle", SingletonObject<StreamMgr>.Get().GetAssetBundleFileInfo("Title_txt").fileName);
+	}
+
+	[Fact]
+	public void SceneLoadsFromItsBundle()
+	{
+		var loader = (AsyncBundleSceneLoader)Stream.LoadSceneAsync("Battle_unity");
+		Assert.InRange(loader.PercentComplete, 0f, 0.49f);
+		Assert.True(Host.RunUntil(() => !loader.keepWaiting, 10));
+		Assert.Equal(0.7f, loader.PercentComplete, 3);
+		Assert.Contains("LoadSceneAsync: Battle", logs);
+
+		var unknown = Stream.LoadSceneAsync("Nowhere_unity");
+		Host.Frame();
+		Assert.False(unknown.keepWaiting);
+	}
+
+	[Fact]
+	public void AsyncLoadersFinishThroughResLoader()
+	{
+		var text = new AsyncTextLoader("Title_txt");
+		var material = new AsyncMaterialLoader("Other_txt");
+		var texture = new AsyncTextureLoader("");
+		Assert.False(texture.keepWaiting);
+		var wait = new AsyncWaitTaskFinished(Task.Delay(10));
+		Assert.True(Host.RunUntil(() => !text.keepWaiting && !material.keepWaiting && !wait.keepWaiting, 10));
+		Assert.Equal("Title", text.obj.text);
+		Assert.Null(material.obj);
+	}
+
+	[Fact]
+	public void ResourcesStreamReadsTheSameKeysFromResources()
+	{
+		WriteResource("bundle_assets.txt", "Title_txt|title|txt|Bundles/ui\nbad line");
+		System.IO.Directory.CreateDirectory(temp + "/Assets/Resources/ui");
+		WriteResource("ui/title.txt", "From resources");
+		var stream = new ResourcesStream();
+		stream.LoadBundleAssets();
+		Assert.Equal("From resources", stream.GetAsset<TextAsset>("Title_txt").text);
+		Assert.Null(stream.GetAsset<TextAsset>("bad line"));
+	}
+}
