@@ -77,6 +77,11 @@ namespace ALVELIA
                 Debug.Log("NetVersion=" + mNetVersion);
                 Debug.Log("LocalVersion=" + Util.GetVersion());
                 UpdateType(netVersion, curVersion);
+                if (mUpdateType == EUpdateType.Big)
+                {
+                    StartCoroutine(GetUpdateInfo());
+                    StartCoroutine(GetNetApkMd5());
+                }
             }
         }
 
