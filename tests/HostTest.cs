@@ -63,7 +63,7 @@ public abstract class HostTest : IDisposable
 
 	protected void WriteResource(string name, string text) => File.WriteAllText(temp + "/Assets/Resources/" + name, text);
 
-	public void Dispose()
+	public virtual void Dispose()
 	{
 		Application.logMessageReceived -= OnLog;
 		Host.Reset();
