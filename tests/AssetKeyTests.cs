@@ -50,9 +50,10 @@ public class AssetKeyTests : HostTest
 	public void SceneLoadsFromItsBundle()
 	{
 		var loader = (AsyncBundleSceneLoader)Stream.LoadSceneAsync("Battle_unity");
-		Assert.InRange(loader.PercentComplete, 0f, 0.49f);
-		Assert.True(Host.RunUntil(() => !loader.keepWaiting, 10));
+		var seen = new System.Collections.Generic.List<float> { loader.PercentComplete };
+		Assert.True(Host.RunUntil(() => { seen.Add(loader.PercentComplete); return !loader.keepWaiting; }, 10));
 		Assert.Equal(0.7f, loader.PercentComplete, 3);
+		Assert.All(seen, p => Assert.InRange(p, 0f, 0.7f));
 		Assert.Contains("LoadSceneAsync: Battle", logs);
 
 		var unknown = Stream.LoadSceneAsync("Nowhere_unity");

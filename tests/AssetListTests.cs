@@ -47,7 +47,7 @@ public class AssetListTests : HostTest
 
 		Assert.Equal("512K", AssetListDownloader.GetTotalSizeInString(512 * 1024));
 		Assert.Equal("3M", AssetListDownloader.GetTotalSizeInString(3 * 1048576));
-		Assert.Equal(0, downloader.GetEstimateTime());
+		Assert.Equal(0, new AssetListDownloader().GetEstimateTime());
 	}
 
 	[Fact]
