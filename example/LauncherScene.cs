@@ -51,13 +51,7 @@ public sealed class LauncherScene
 		window.txtLauncherVersion = windowObject.AddComponent<Text>();
 		titleBar = windowObject.AddComponent<WindowMoveHandler>();
 
-		var alertObject = new GameObject("UICommonAlertWindow", false);
-		alert = alertObject.AddComponent<UICommonAlertWindow>();
-		alert.titleText = alertObject.AddComponent<Text>();
-		alert.contentText = alertObject.AddComponent<Text>();
-		alert.btnText = alertObject.AddComponent<Text>();
-		alert.btnConfirm = alertObject.AddComponent<Button>();
-		alert.btnClose = alertObject.AddComponent<Button>();
+		alert = AlertWindow();
 
 		var root = new GameObject("Launcher", false);
 		init = root.AddComponent<Init>();
@@ -68,6 +62,19 @@ public sealed class LauncherScene
 		root.SetActive(true);
 		AppSetting.clientSetting.appWebUrl = downloadPage;
 		windowObject.SetActive(true);
+	}
+
+	/// <summary>The alert window, hidden until it is shown.</summary>
+	public static UICommonAlertWindow AlertWindow()
+	{
+		var alertObject = new GameObject("UICommonAlertWindow", false);
+		var alert = alertObject.AddComponent<UICommonAlertWindow>();
+		alert.titleText = alertObject.AddComponent<Text>();
+		alert.contentText = alertObject.AddComponent<Text>();
+		alert.btnText = alertObject.AddComponent<Text>();
+		alert.btnConfirm = alertObject.AddComponent<Button>();
+		alert.btnClose = alertObject.AddComponent<Button>();
+		return alert;
 	}
 
 	/// <summary>Done with the version check and the download: Ready or the update panel shows.</summary>

@@ -38,6 +38,7 @@ public static class Program
 		while (!quit)
 		{
 			Host.Frame();
+			Show(scene, ref shown);
 			// A button on the panel still to come (start, update) waits until the launcher settles.
 			while (commands.TryPeek(out string command) && (scene.settled || (command != "start" && command != "update")))
 			{
@@ -45,7 +46,6 @@ public static class Program
 				if (command != "" && !scene.Click(command)) Console.WriteLine("> '" + command + "' is not on screen");
 				Show(scene, ref shown);
 			}
-			Show(scene, ref shown);
 			if (inputEnded && commands.IsEmpty) break;
 			Thread.Sleep(10);
 		}

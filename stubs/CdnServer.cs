@@ -24,7 +24,7 @@ namespace Stubs
             Start();
         }
 
-        public int port { get; }
+        private readonly int port;
 
         /// <summary>The base address, ending in '/'.</summary>
         public string url => "http://127.0.0.1:" + port + "/";

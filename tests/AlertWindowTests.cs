@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class AlertWindowTests : HostTest
@@ -8,13 +7,7 @@ public class AlertWindowTests : HostTest
 
 	public AlertWindowTests()
 	{
-		var go = new GameObject("Alert", false);
-		window = go.AddComponent<UICommonAlertWindow>();
-		window.titleText = go.AddComponent<Text>();
-		window.contentText = go.AddComponent<Text>();
-		window.btnText = go.AddComponent<Text>();
-		window.btnConfirm = go.AddComponent<Button>();
-		window.btnClose = go.AddComponent<Button>();
+		window = LauncherScene.AlertWindow();
 	}
 
 	[Fact]

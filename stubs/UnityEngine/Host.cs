@@ -67,7 +67,7 @@ namespace UnityEngine
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
         }
 
-        private static bool Live(Component c) => !c.destroyed && c.awoken && c.gameObject.activeInHierarchy && (c is not Behaviour b || b.enabled);
+        private static bool Live(Component c) => !c.destroyed && c.awoken && c.gameObject.activeInHierarchy;
 
         internal static void Awaken(Component c)
         {

@@ -8,15 +8,14 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result
         {
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private static readonly HttpClient http = new HttpClient();
@@ -29,7 +28,7 @@ namespace UnityEngine.Networking
 
         public DownloadHandler downloadHandler { get; set; }
 
-        public long responseCode { get; private set; }
+        private long responseCode;
 
         public string error { get; private set; }
 
@@ -107,7 +106,6 @@ namespace UnityEngine.Networking
             completion.Wait();
         }
 
-        public void Dispose() => Abort();
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         public static void Destroy(Object obj)
         {
             if (obj is GameObject go) go.DestroyNow();
@@ -50,7 +48,7 @@ namespace UnityEngine
                 if (component is Transform) continue;
                 var clone = (Component)Activator.CreateInstance(component.GetType());
                 foreach (var field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-                    if (field.DeclaringType != typeof(Component) && field.DeclaringType != typeof(Object) && field.DeclaringType != typeof(Behaviour))
+                    if (field.DeclaringType != typeof(Component) && field.DeclaringType != typeof(Object) )
                         field.SetValue(clone, field.GetValue(component));
                 copy.Attach(clone);
             }
@@ -83,20 +81,17 @@ namespace UnityEngine
 
         public bool activeInHierarchy => mActive && !destroyed;
 
-        public GameObject gameObject => this;
-
         public bool CompareTag(string value) => tag == value;
 
         public T AddComponent<T>() where T : Component, new() => (T)Attach(new T());
 
-        public T GetComponent<T>() where T : class
+        public bool TryGetComponent<T>(out T component) where T : class
         {
-            foreach (var component in components)
-                if (component is T found && !component.destroyed) return found;
-            return null;
+            component = null;
+            foreach (var c in components)
+                if (c is T found && !c.destroyed) component = component ?? found;
+            return component != null;
         }
-
-        public bool TryGetComponent<T>(out T component) where T : class => (component = GetComponent<T>()) != null;
 
         internal Component Attach(Component component)
         {
@@ -145,14 +140,6 @@ namespace UnityEngine
         internal bool started;
 
         public Transform transform => gameObject.transform;
-
-        public string tag => gameObject.tag;
-
-        public bool CompareTag(string value) => gameObject.CompareTag(value);
-
-        public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
-
-        public bool TryGetComponent<T>(out T component) where T : class => gameObject.TryGetComponent(out component);
     }
 
     public class Transform : Component
@@ -164,14 +151,12 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled = true;
     }
 
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(System.Collections.IEnumerator routine) => Host.StartCoroutine(this, routine);
 
-        public void StopAllCoroutines() => Host.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public class ScriptableObject : Object

@@ -11,14 +11,12 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -124,7 +122,6 @@ namespace UnityEngine
             Object asset;
             if (typeof(T).IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(bytes);
             else if (typeof(ScriptableObject).IsAssignableFrom(typeof(T))) asset = (Object)System.Text.Json.JsonSerializer.Deserialize(bytes, typeof(T), json);
-            else if (typeof(T) == typeof(GameObject)) asset = new GameObject(name, false);
             else asset = (Object)Activator.CreateInstance(typeof(T));
             asset.name = name;
             return (T)asset;
