@@ -23,12 +23,6 @@ public class AssetKeyTests : HostTest
 
 	private static BaseStream Stream => SingletonObject<StreamMgr>.Get().stream;
 
-	private static T Await<T>(Task<T> task)
-	{
-		Assert.True(Host.RunUntil(() => task.IsCompleted, 10));
-		return task.Result;
-	}
-
 	[Fact]
 	public void AssetsByKeyComeFromTheirBundles()
 	{

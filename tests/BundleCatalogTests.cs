@@ -27,12 +27,6 @@ public class BundleCatalogTests : HostTest
 		return SingletonObject<AssetBundleCatalogMgr>.Get();
 	}
 
-	private static T Await<T>(Task<T> task)
-	{
-		Assert.True(Host.RunUntil(() => task.IsCompleted));
-		return task.Result;
-	}
-
 	[Fact]
 	public void BundlesLoadFromPackageCdnAndCache()
 	{

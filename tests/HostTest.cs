@@ -61,6 +61,13 @@ public abstract class HostTest : IDisposable
 		if (type == LogType.Error || type == LogType.Exception) errors.Add(condition);
 	}
 
+	/// <summary>Runs frames until the task is done, as the game's main thread would.</summary>
+	protected static T Await<T>(System.Threading.Tasks.Task<T> task)
+	{
+		Assert.True(Host.RunUntil(() => task.IsCompleted, 10));
+		return task.Result;
+	}
+
 	protected void WriteResource(string name, string text) => File.WriteAllText(temp + "/Assets/Resources/" + name, text);
 
 	public virtual void Dispose()
