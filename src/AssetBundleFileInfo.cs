@@ -587,14 +587,22 @@ public class AssetBundleFileInfo : CustomYieldInstruction
                     downloadStatus = EDownloadStatus.LoadFailed;
                     errorMsg = "[AssetBundleFileInfo]download file failed MD5 not equal:net" + fileMd5FromStream + ", espect=" + md5;
                     Debug.LogError(errorMsg);
-                    // On an MD5 mismatch the temp file is deleted and webRequest is kept, so
-                    // Retry's DownloadStart returns that same request.
+                    // On an MD5 mismatch the temp file is deleted and the request dropped, so
+                    // Retry's DownloadStart downloads again.
                     File.Delete(diskTempFileUrl);
+                    webRequest = null;
                     return;
                 }
-                // File.Move throws if the target already exists. That case lands in the catch
-                // below as a failure.
-                File.Move(GetDiskTempFileUrl(md5), GetDiskFileUrl(md5));
+                // The background prefetch may have stored the same checked file first; then the
+                // temp copy is dropped and the cached one loaded.
+                if (IsABExistInDisk())
+                {
+                    File.Delete(diskTempFileUrl);
+                }
+                else
+                {
+                    File.Move(GetDiskTempFileUrl(md5), GetDiskFileUrl(md5));
+                }
                 downloadStatus = EDownloadStatus.LoadSuccess;
                 LoadFromDisk();
             }

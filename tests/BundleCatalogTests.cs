@@ -13,8 +13,6 @@ public class BundleCatalogTests : HostTest
 	{
 		StartCdn();
 		AppSetting.LoadClientSettingList();
-		// No background prefetch racing the catalog's own downloads for the cache file.
-		AppSetting.assetBackgroundLoad = false;
 		common = package.AddBundle("common.assetbundle", Assets("shared.txt", "shared"), shipped: true);
 		ui = package.AddBundle("ui/main.assetbundle", Assets("title.txt", "Title"), false, deps: common);
 		icons = package.AddBundle("icons.assetbundle", Assets("icon.txt", "Icon"), false, deps: common);
@@ -38,7 +36,10 @@ public class BundleCatalogTests : HostTest
 		Assert.Equal("shared", main.depList[0].assetBundle.LoadAsset<TextAsset>("shared.txt").text);
 		Assert.True(File.Exists(AssetBundleFileInfo.GetDiskFileUrl(ui.md5)));
 
-		AssetBundleFileInfo icon = Await(catalog.LoadAssetBundleAsync("icons.assetbundle"));
+		// The background prefetch stores the same file while the load's own download runs.
+		Task<AssetBundleFileInfo> loading = catalog.LoadAssetBundleAsync("icons.assetbundle");
+		AssetBundleFileInfo.WriteSync(icons.md5, 0, icons.size, File.ReadAllBytes(package.CdnAssetPath(icons)));
+		AssetBundleFileInfo icon = Await(loading);
 		Assert.Equal("Icon", icon.assetBundle.LoadAsset<TextAsset>("icon").text);
 
 		// Once cached, the CDN is not needed any more.
@@ -66,11 +67,19 @@ public class BundleCatalogTests : HostTest
 	public void WrongMd5IsRetriedAndUnknownNamesGiveNull()
 	{
 		SamplePackage.Put(package.CdnAssetPath(icons), new byte[] { 1, 2, 3 });
+		byte[] right = File.ReadAllBytes(package.CdnAssetPath(ui));
+		SamplePackage.Put(package.CdnAssetPath(ui), new byte[] { 4, 5, 6 });
 		AssetBundleCatalogMgr catalog = LoadCatalog();
+
+		// Each retry downloads again: the right file, once the CDN has it.
+		Task<AssetBundleFileInfo> main = catalog.LoadAssetBundleAsync("ui/main.assetbundle");
+		Assert.True(Host.RunUntil(() => errors.Exists(e => e.Contains("MD5 not equal")), 10));
+		SamplePackage.Put(package.CdnAssetPath(ui), right);
+		Assert.Equal("Title", Await(main).assetBundle.LoadAsset<TextAsset>("title").text);
+		Assert.DoesNotContain(errors, e => e.Contains("file not exist"));
 
 		Assert.Null(Await(catalog.LoadAssetBundleAsync("icons.assetbundle")));
 		Assert.Equal(0, catalog.FindInfo("icons.assetbundle").retryCount);
-		Assert.Contains(errors, e => e.Contains("MD5 not equal"));
 		Assert.Null(catalog.LoadAssetBundleSync("missing.assetbundle"));
 		Assert.Null(Await(catalog.LoadAssetBundleAsync("missing.assetbundle")));
 	}
@@ -94,7 +103,6 @@ public class BundleCatalogTests : HostTest
 	[Fact]
 	public void PopHandsOutEachUncachedEntryOnce()
 	{
-		AppSetting.assetBackgroundLoad = true;
 		AssetBundleCatalogMgr catalog = LoadCatalog();
 		var popped = new List<string>();
 		for (AssetBundleFileInfo info; (info = catalog.PopUnloadedFileInfo()) != null;) popped.Add(info.fileName);

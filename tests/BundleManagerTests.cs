@@ -25,7 +25,6 @@ public class BundleManagerTests : HostTest
 	[Fact]
 	public void SyncAndAsyncLoadsReachSuccessWithTheirDependencies()
 	{
-		AppSetting.assetBackgroundLoad = false;
 		AssetBundleMgr mgr = Start();
 
 		AssetBundleMainAssetLoader main = mgr.LoadAssetBundleSync("UI/Main.assetbundle");
@@ -49,7 +48,6 @@ public class BundleManagerTests : HostTest
 	[Fact]
 	public void ACdnFailureEndsInFailedAfterTheRetries()
 	{
-		AppSetting.assetBackgroundLoad = false;
 		SamplePackage.Put(package.CdnAssetPath(extra), new byte[] { 1, 2, 3 });
 		AssetBundleMgr mgr = Start();
 
@@ -62,7 +60,6 @@ public class BundleManagerTests : HostTest
 	[Fact]
 	public void ReleaseUnusedUnloadsOnlyWhatNoLoaderHolds()
 	{
-		AppSetting.assetBackgroundLoad = false;
 		AssetBundleMgr mgr = Start();
 		AssetBundle first = mgr.LoadAssetBundleSync("ui/main.assetbundle").assetBundle;
 		mgr.Clear();
