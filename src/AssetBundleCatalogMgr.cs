@@ -91,7 +91,10 @@ public class AssetBundleCatalogMgr : SingletonObject<AssetBundleCatalogMgr>
 		return info.assetBundle != null ? info : null;
 	}
 
-	private static void Mark(AssetBundleFileInfo info)
+	/// <summary>
+	/// Keeps the bundle and its dependencies through the next ReleaseUnused.
+	/// </summary>
+	public static void Mark(AssetBundleFileInfo info)
 	{
 		info.marked = true;
 		foreach (AssetBundleFileInfo dep in info.depList)

@@ -244,14 +244,14 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     }
 
     /// <summary>
-    /// Loaded bytes of the dependencies against the total size, this bundle's own included.
+    /// Loaded bytes of this bundle and its dependencies against their total size.
     /// </summary>
     public float percent
     {
         get
         {
             int num = size;
-            int num2 = 0;
+            int num2 = GetLoadedSize();
             foreach (AssetBundleFileInfo dep in depList)
             {
                 num += dep.size;

@@ -58,7 +58,11 @@ public class AssetBundleStream : BaseStream
 	public void _LoadSceneAsync(AsyncBundleSceneLoader sceneLoader, string key)
 	{
 		sceneLoader.mMainAssetLoader = GetAssetBundleFileInfo(key);
-		sceneLoader.mMainAssetLoader?.LoadAllDependencies();
+		if (sceneLoader.mMainAssetLoader != null)
+		{
+			AssetBundleCatalogMgr.Mark(sceneLoader.mMainAssetLoader);
+			sceneLoader.mMainAssetLoader.LoadAllDependencies();
+		}
 		SingletonObject<StreamMgr>.Get().StartCoroutine(CoLoadScene(sceneLoader, key));
 	}
 

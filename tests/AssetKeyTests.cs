@@ -8,7 +8,6 @@ public class AssetKeyTests : HostTest
 	public AssetKeyTests()
 	{
 		StartCdn();
-		AppSetting.assetBackgroundLoad = false;
 		package.AddKeyMap("Title_txt|title|txt|Bundles/ui/main", "Battle_unity|Battle|unity|Bundles/@scenes/battle", "Gone_txt|gone|txt|Bundles/gone");
 		var common = package.AddBundle("common.assetbundle", Assets("shared.txt", "shared"), true);
 		package.AddBundle("ui/main.assetbundle", Assets("title.txt", "Title"), false, deps: common);
@@ -44,11 +43,17 @@ public class AssetKeyTests : HostTest
 	public void SceneLoadsFromItsBundle()
 	{
 		var loader = (AsyncBundleSceneLoader)Stream.LoadSceneAsync("Battle_unity");
+		// The bundle's own downloaded bytes count before it is loaded.
+		AssetBundleFileInfo bundle = loader.mMainAssetLoader;
+		Assert.True(System.Threading.SpinWait.SpinUntil(() => bundle.webRequest == null || bundle.webRequest.isDone, 10000));
+		Assert.Equal(1f, bundle.percent);
 		var seen = new System.Collections.Generic.List<float> { loader.PercentComplete };
 		Assert.True(Host.RunUntil(() => { seen.Add(loader.PercentComplete); return !loader.keepWaiting; }, 10));
 		Assert.Equal(0.7f, loader.PercentComplete, 3);
 		Assert.All(seen, p => Assert.InRange(p, 0f, 0.7f));
 		Assert.Contains("LoadSceneAsync: Battle", logs);
+		Stream.ReleaseUnused();
+		Assert.NotNull(bundle.assetBundle);
 
 		var unknown = Stream.LoadSceneAsync("Nowhere_unity");
 		Host.Frame();
