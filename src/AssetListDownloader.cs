@@ -48,9 +48,10 @@ public class AssetListDownloader : CustomYieldInstruction
 	/// </summary>
 	public int GetEstimateTime()
 	{
-		if (downloadSpeed > 0 && totalSize > 0)
+		uint remainingSize = mTotalSize - GetCurSize();
+		if (downloadSpeed > 0 && remainingSize > 0)
 		{
-			return (int)(totalSize / downloadSpeed);
+			return (int)(remainingSize / downloadSpeed);
 		}
 		return 0;
 	}

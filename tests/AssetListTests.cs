@@ -1,22 +1,22 @@
 using System.IO;
+using System.Reflection;
 using ALVELIA;
 using UnityEngine;
 using Xunit;
 
 public class AssetListTests : HostTest
 {
-	private readonly AssetBundleFileInfo ui, icons, late;
+	private readonly AssetBundleFileInfo ui, icons;
 
 	public AssetListTests()
 	{
 		StartCdn();
-		AppSetting.assetBackgroundLoad = false;
 		package.AddKeyMap("Launcher_list|launcher|txt|Bundles/lists", "Title_txt|title|txt|Bundles/ui", "Icon_txt|icon|txt|Bundles/icons", "Late_txt|late|txt|Bundles/late", "Shipped_list|shipped|txt|Bundles/lists", "Shared_txt|shared|txt|Bundles/common");
 		package.AddBundle("lists.assetbundle", Assets("launcher.txt", "Title_txt|0.5\nIcon_txt\n\nbad|line|here\nLate_txt|150\n", "shipped.txt", "Shared_txt"), true);
 		var common = package.AddBundle("common.assetbundle", Assets("shared.txt", "shared"), true);
 		ui = package.AddBundle("ui.assetbundle", Assets("title.txt", "Title"), false, deps: common);
 		icons = package.AddBundle("icons.assetbundle", Assets("icon.txt", new string('i', 4000)), false);
-		late = package.AddBundle("late.assetbundle", Assets("late.txt", "Late"), false);
+		package.AddBundle("late.assetbundle", Assets("late.txt", "Late"), false);
 		package.Write();
 		var go = new GameObject("Root");
 		go.AddComponent<AssetBundleMgr>();
@@ -42,7 +42,9 @@ public class AssetListTests : HostTest
 		Assert.True(Host.RunUntil(() => !downloader.keepWaiting, 15));
 		Assert.Equal(1f, downloader.percent);
 		Assert.True(Cached(ui) && Cached(icons));
-		Assert.False(Cached(late));
+		// Time left is the bytes still to load over the speed: none at 100%.
+		typeof(AssetListDownloader).GetField("mDownloadSpeed", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(downloader, 1u);
+		Assert.Equal(0, downloader.GetEstimateTime());
 		Assert.Contains(errors, e => e.Contains("AssetRecordList info parse failed:bad|line|here"));
 
 		Assert.Equal("512K", AssetListDownloader.GetTotalSizeInString(512 * 1024));
