@@ -74,14 +74,14 @@ public class AssetKeyTests : HostTest
 	}
 
 	[Fact]
-	public void ResourcesStreamReadsTheSameKeysFromResources()
+	public void InTheEditorTheSameKeysComeFromResources()
 	{
+		Application.isEditor = true;
 		WriteResource("bundle_assets.txt", "Title_txt|title|txt|Bundles/ui\nbad line");
 		System.IO.Directory.CreateDirectory(temp + "/Assets/Resources/ui");
 		WriteResource("ui/title.txt", "From resources");
-		var stream = new ResourcesStream();
-		stream.LoadBundleAssets();
-		Assert.Equal("From resources", stream.GetAsset<TextAsset>("Title_txt").text);
-		Assert.Null(stream.GetAsset<TextAsset>("bad line"));
+		Assert.IsType<ResourcesStream>(Stream);
+		Assert.Equal("From resources", Stream.GetAsset<TextAsset>("Title_txt").text);
+		Assert.Null(Stream.GetAsset<TextAsset>("bad line"));
 	}
 }

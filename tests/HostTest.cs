@@ -26,6 +26,7 @@ public abstract class HostTest : IDisposable
 		Application.streamingAssetsPath = temp + "/Assets/StreamingAssets";
 		Application.persistentDataPath = temp + "/persistent";
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		Application.isEditor = false;
 		Directory.CreateDirectory(temp + "/Assets/Resources");
 		File.Copy(AppContext.BaseDirectory + "Assets/Resources/clientsetting.txt", temp + "/Assets/Resources/clientsetting.txt");
 		var flags = BindingFlags.Static | BindingFlags.NonPublic;

@@ -63,8 +63,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         private bool mActive;
 
-        public GameObject() : this("New Game Object", true) { }
-
         public GameObject(string name) : this(name, true) { }
 
         /// <summary>Stand-in only: an inactive object lets a host set fields before Awake, as a scene does.</summary>
@@ -167,13 +165,9 @@ namespace UnityEngine
     {
         private readonly byte[] mBytes;
 
-        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text ?? "")) { }
-
         public TextAsset(byte[] bytes) { mBytes = bytes; }
 
         public string text => System.Text.Encoding.UTF8.GetString(mBytes);
-
-        public byte[] bytes => mBytes;
     }
 
     public class Font : Object { }

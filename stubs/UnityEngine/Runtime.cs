@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's runtime services: Application, Time, Debug, Resources,
-// PlayerPrefs (in memory), Screen and the small value types the project uses. The paths, version
-// and reachability are settable by the host.
+// PlayerPrefs (in memory), Screen and the small value types the project uses. The paths, version,
+// isEditor and reachability are settable by the host.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -42,7 +42,7 @@ namespace UnityEngine
 
         public static string version { get; set; } = "1.0.0";
 
-        public static bool isEditor => false;
+        public static bool isEditor { get; set; }
 
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
@@ -76,8 +76,6 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, message);
 
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
 
         public static void LogError(object message) => Write(LogType.Error, message);
 
