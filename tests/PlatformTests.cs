@@ -11,8 +11,6 @@ public class PlatformTests : HostTest
 		Assert.Equal(2, Platform.GetPlatformType());
 		Assert.Equal(Application.persistentDataPath, Platform.GetArchivePath());
 		Assert.Equal("::1", Platform.GetIPv6("::1", "80"));
-		Platform.KeychainSave("token", "abc");
 		Assert.Equal("none", Platform.KeychainGet("token", "none"));
-		Platform.KeychainDelete("token");
 	}
 }

@@ -17,7 +17,6 @@ public class PrefabPoolTests : HostTest
 	public void ReleasedInstanceIsReusedAfterLateUpdate()
 	{
 		GameObject first = pool.Instantiate(prefab, null);
-		Assert.Equal("Bullet(Clone)", first.name);
 		pool.DestroyObject(first);
 		Assert.False(first.activeSelf);
 

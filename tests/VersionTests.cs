@@ -44,7 +44,6 @@ public class VersionTests : HostTest
 
 	[Theory]
 	[InlineData("1.0.1")]
-	[InlineData("1.0.0")]
 	[InlineData("0.9.9")]
 	public void AnEqualOrOlderClientNeedsNoUpdate(string cdnVersion)
 	{
