@@ -29,6 +29,14 @@ public class PrefabPoolTests : HostTest
 		Assert.Same(first, third);
 		Assert.True(third.activeSelf);
 		Assert.Same(pool.transform, third.transform.parent);
+
+		// A pooled child goes back to its own pool with its pooled parent.
+		var partPrefab = new GameObject("Barrel", false);
+		GameObject part = pool.Instantiate(partPrefab, third.transform);
+		pool.DestroyObject(third);
+		Host.Frame();
+		Assert.Null(part.transform.parent);
+		Assert.Same(part, pool.Instantiate(partPrefab, null));
 	}
 
 	[Fact]

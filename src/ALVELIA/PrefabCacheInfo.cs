@@ -41,7 +41,8 @@ namespace ALVELIA
             }
             else
             {
-                info.transform.parent = par;
+                // Keeps its local position and scale under par, as a fresh Instantiate does.
+                info.transform.SetParent(par, false);
             }
             info.destroyed = false;
             info.gameObject.SetActive(true);
@@ -68,7 +69,7 @@ namespace ALVELIA
                     //因为有可能在DestroyObject动态设置了true，这里不能简单的循环判false
                     if (obj != null)
                     {
-                        obj.transform.SetParent(null);
+                        obj.transform.SetParent(null, false);
                         cacheObjects.Enqueue(obj);
                     }
                 }

@@ -10,10 +10,11 @@ namespace ALVELIA
         public bool destroyed = true;
         private void OnDisable() {
             var cacheMgr = SingletonObject<PrefabCacheManager>.Get();
-            // Only returns itself to the pool when disabled inside DestroyObject; other disables
-            // leave it alone.
+            // Only returns itself to the pool when disabled inside DestroyObject, such as with a
+            // pooled parent, through the manager so its pool is registered for LateUpdate; other
+            // disables leave it alone.
             if (cacheMgr != null && cacheMgr.IsDestroyingObject()) {
-                cacheInfo.DestroyObject(this);
+                cacheMgr.DestroyObject(gameObject);
             }
             return;
         }

@@ -77,7 +77,7 @@ namespace UnityEngine
 
         public bool activeSelf => mActive;
 
-        public bool activeInHierarchy => mActive && !destroyed;
+        public bool activeInHierarchy => mActive && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public bool CompareTag(string value) => tag == value;
 
@@ -96,25 +96,34 @@ namespace UnityEngine
             component.gameObject = this;
             component.name = name;
             components.Add(component);
-            if (mActive) Host.Awaken(component);
+            if (activeInHierarchy) Host.Awaken(component);
             return component;
         }
 
         public void SetActive(bool value)
         {
             if (value == mActive || destroyed) return;
+            bool was = activeInHierarchy;
             mActive = value;
+            if (was != activeInHierarchy) HierarchyChanged(value);
+        }
+
+        /// <summary>Enables or disables the components here and in the active children, as Unity does for a hierarchy.</summary>
+        private void HierarchyChanged(bool value)
+        {
             foreach (var component in components.ToArray())
             {
                 if (value) Host.Awaken(component);
                 else if (component.awoken) Host.Send(component, "OnDisable");
             }
+            foreach (var child in Host.objects.ToArray())
+                if (child.transform.parent == transform && child.mActive) child.HierarchyChanged(value);
         }
 
         internal void RemoveComponent(Component component)
         {
             if (component.destroyed) return;
-            if (component.awoken && mActive) Host.Send(component, "OnDisable");
+            if (component.awoken && activeInHierarchy) Host.Send(component, "OnDisable");
             if (component.awoken) Host.Send(component, "OnDestroy");
             component.destroyed = true;
             components.Remove(component);
@@ -144,7 +153,8 @@ namespace UnityEngine
     {
         public Transform parent { get; set; }
 
-        public void SetParent(Transform p) => parent = p;
+        /// <summary>No positions are kept here, so worldPositionStays changes nothing.</summary>
+        public void SetParent(Transform p, bool worldPositionStays) => parent = p;
     }
 
     public class Behaviour : Component
