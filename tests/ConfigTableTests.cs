@@ -30,7 +30,7 @@ public class ConfigTableTests : HostTest
 		"id\tcount\tprice\tlabel\tweight\tflag\tbig\ttags\tpos\tcost\tattrs\tints\tfloats\tplatform\tlinked\n" +
 		"# a comment\n" +
 		"\n" +
-		"1\t5\t7\t\"a\\nb\"\t1.5\ttrue\t9000000000\tx|y;z\t1,2.5,0\t1001-2|1002=5\tatk=10;def-5\t1|2;3\t0.5|1\tios\t0\r\n" +
+		"1\t5\t7\t\"a\\nb\"\t1.5\ttrue\t9000000000\tx|y;z\t1,2.5,0\t1001-2|1002=5\tatk=-10;def-5\t1|2;3\t0.5|1\tios\t0\r\n" +
 		"2\tbad\t\t\t\t0\t\t\t\t1001-x;7=1\t\t4|x\t\tnowhere\t0\n" +
 		"3\ttoo short\n";
 
@@ -48,6 +48,7 @@ public class ConfigTableTests : HostTest
 		Assert.Equal(2.5f, row.pos.vectorValue.y);
 		Assert.Equal(new List<(int, int)> { (1001, 2), (1002, 5) }, row.cost.values);
 		Assert.Equal(5, row.attrs.GetValue("def").intValue);
+		Assert.Equal(-10, row.attrs.GetValue("atk").intValue);
 		Assert.Equal(new List<int> { 1, 2, 3 }, row.ints);
 		Assert.Equal(new List<float> { 0.5f, 1f }, row.floats);
 		Assert.Equal(EPlatform.ios, row._platform);

@@ -19,7 +19,7 @@ namespace ALVELIA
                 {
                     continue;
                 }
-                var pair = part.Split('-', '=');
+                var pair = part.Contains('=') ? part.Split('=') : part.Split('-');
                 int id = 0, count = 0;
                 if (pair.Length == 2 && int.TryParse(pair[0], out id) && int.TryParse(pair[1], out count))
                 {

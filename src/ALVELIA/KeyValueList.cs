@@ -17,8 +17,9 @@ namespace ALVELIA
             foreach (var part in parts)
             {
                 // A pair is kept only when it splits into exactly two parts, so "a=b=c" or an
-                // empty piece is silently dropped; a repeated key keeps the last value.
-                var pair = part.Split('-', '=');
+                // empty piece is silently dropped; a repeated key keeps the last value. With '='
+                // the pair splits there alone, so "def=-5" keeps its minus sign.
+                var pair = part.Contains('=') ? part.Split('=') : part.Split('-');
                 if (pair.Length == 2)
                 {
                     StringVariable strValue = new StringVariable();
