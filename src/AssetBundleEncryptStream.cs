@@ -34,14 +34,15 @@ public class AssetBundleEncryptStream : FileStream
 	}
 
 	/// <summary>
-	/// XORs the caller's array in place before writing, so the caller's buffer is left masked.
+	/// Writes a masked copy of offset..offset+count, so the caller's buffer is left as it was.
 	/// </summary>
 	public override void Write(byte[] array, int offset, int count)
 	{
-		for (int i = offset; i < offset + count; i++)
+		byte[] masked = new byte[count];
+		for (int i = 0; i < count; i++)
 		{
-			array[i] ^= key;
+			masked[i] = (byte)(array[offset + i] ^ key);
 		}
-		base.Write(array, offset, count);
+		base.Write(masked, 0, count);
 	}
 }

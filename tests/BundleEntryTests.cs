@@ -69,6 +69,7 @@ public class BundleEntryTests : HostTest
 				output.Write(buffer, 3, 5);
 			}
 			Assert.Equal(System.Array.ConvertAll(data, b => (byte)(b ^ 0x0f)), File.ReadAllBytes(path));
+			Assert.Equal(data, buffer);
 
 			var back = new byte[10];
 			using (FileStream input = global ? new AssetBundleEncryptStream(0x0f, path, FileMode.Open) : new ALVELIA.AssetBundleEncryptStream(0x0f, path, FileMode.Open))

@@ -36,13 +36,14 @@ namespace ALVELIA
 
         public override void Write(byte[] array, int offset, int count)
         {
-            // The caller's buffer is changed in place and stays scrambled after the write returns.
-            for (int i = offset; i < offset + count; i++)
+            // A scrambled copy of the range is written, so the caller's buffer is left as it was.
+            byte[] masked = new byte[count];
+            for (int i = 0; i < count; i++)
             {
-                array[i] = (byte)(array[i] ^ key);
+                masked[i] = (byte)(array[offset + i] ^ key);
             }
 
-            base.Write(array, offset, count);
+            base.Write(masked, 0, count);
         }
     }
 }
