@@ -68,7 +68,9 @@ public class AssetKeyTests : HostTest
 		var texture = new AsyncTextureLoader("");
 		Assert.False(texture.keepWaiting);
 		var wait = new AsyncWaitTaskFinished(Task.Delay(10));
-		Assert.True(Host.RunUntil(() => !text.keepWaiting && !material.keepWaiting && !wait.keepWaiting, 10));
+		Host.Frame(); // on the main thread's context, where a faulted async void is logged
+		var failed = new AsyncWaitTaskFinished(Task.FromException(new System.Exception("task failed")));
+		Assert.True(Host.RunUntil(() => !text.keepWaiting && !material.keepWaiting && !wait.keepWaiting && !failed.keepWaiting, 10));
 		Assert.Equal("Title", text.obj.text);
 		Assert.Null(material.obj);
 	}

@@ -154,7 +154,7 @@ namespace ALVELIA
             }
         }
         /// <summary>
-        /// If the task faults, the await throws inside async void, so the waiter never finishes.
+        /// If the task faults, the await throws inside async void; the waiter finishes all the same.
         /// </summary>
         public AsyncWaitTaskFinished(Task task)
         {
@@ -162,9 +162,14 @@ namespace ALVELIA
         }
         protected async void Load(Task task)
         {
-            await task;
-
-            mLoadFinished = true;
+            try
+            {
+                await task;
+            }
+            finally
+            {
+                mLoadFinished = true;
+            }
         }
 
     }
