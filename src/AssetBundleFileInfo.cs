@@ -219,14 +219,14 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     }
 
     /// <summary>
-    /// Each poll advances all downloads, so progress depends on the coroutine polling this.
+    /// Each poll advances all downloads, so progress depends on the coroutine polling this. A failure
+    /// ends the wait too, with assetBundle left null.
     /// </summary>
     public override bool keepWaiting
     {
         get
         {
-            UpdateAllDependencies();
-            return !IsAllDependenciesLoaded();
+            return UpdateAllDependencies() == 0 && !IsAllDependenciesLoaded();
         }
     }
 
@@ -278,6 +278,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
             if (webRequest != null)
             {
                 webRequest.Abort();
+                webRequest.Dispose();
                 webRequest = null;
             }
             downloadStatus = EDownloadStatus.LoadFailed;
@@ -295,6 +296,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         if (webRequest != null)
         {
             webRequest.Abort();
+            webRequest.Dispose();
             webRequest = null;
         }
         if (stream != null)
@@ -512,7 +514,11 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         {
             retryCount--;
             Debug.LogError("retry start: leftCount=" + retryCount + ", " + fileName);
-            DownloadStart();
+            // A file already cached or packaged is loaded from there, as LoadAssetBundle does.
+            if (DownloadStart() == null)
+            {
+                LoadAssetBundle();
+            }
         }
     }
 
@@ -573,6 +579,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
             errorMsg = webRequest.error;
             errorMsg = "[AssetBundleFileInfo]download failed:" + webRequest.url + ", size=" + size + ", " + errorMsg;
             Debug.LogError(errorMsg);
+            webRequest.Dispose();
             webRequest = null;
             return;
         }
@@ -590,6 +597,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
                     // On an MD5 mismatch the temp file is deleted and the request dropped, so
                     // Retry's DownloadStart downloads again.
                     File.Delete(diskTempFileUrl);
+                    webRequest.Dispose();
                     webRequest = null;
                     return;
                 }
@@ -619,6 +627,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
             errorMsg = "[AssetBundleFileInfo]download failed file not exist:" + webRequest.url;
             Debug.LogError(errorMsg);
         }
+        webRequest.Dispose();
         webRequest = null;
     }
 
@@ -679,16 +688,21 @@ public class AssetBundleFileInfo : CustomYieldInstruction
                 }
                 assetBundle = AssetBundle.LoadFromStream(stream);
             }
-            // Exceptions thrown above are only logged and do not set LoadFailed.
+            // Exceptions thrown above set LoadFailed too, in the catch below.
             if (assetBundle == null)
             {
                 downloadStatus = EDownloadStatus.LoadFailed;
                 errorMsg = "[AssetBundleFileInfo]LoadFromFile failed:" + fileName;
+                // A stream that gave no bundle is closed, so it does not keep the file locked.
+                stream?.Close();
+                stream = null;
             }
         }
         catch (System.Exception ex)
         {
-            Debug.LogError(ex + ", " + fileName);
+            downloadStatus = EDownloadStatus.LoadFailed;
+            errorMsg = ex + ", " + fileName;
+            Debug.LogError(errorMsg);
         }
     }
 
@@ -733,8 +747,8 @@ public class AssetBundleFileInfo : CustomYieldInstruction
             {
                 Directory.CreateDirectory(directoryName);
             }
-            // If Write throws, the stream is not closed.
-            FileStream fileStream = new FileStream(diskFileUrl, FileMode.Create, FileAccess.Write);
+            // Closed even if Write throws.
+            using FileStream fileStream = new FileStream(diskFileUrl, FileMode.Create, FileAccess.Write);
             fileStream.Write(bytes, offset, size);
             fileStream.Close();
             return true;

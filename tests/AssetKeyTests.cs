@@ -55,6 +55,14 @@ public class AssetKeyTests : HostTest
 		Stream.ReleaseUnused();
 		Assert.NotNull(bundle.assetBundle);
 
+		// A scene whose bundle can be had from nowhere ends its wait too.
+		Stream.UnloadAll();
+		System.IO.File.Delete(AssetBundleFileInfo.GetDiskFileUrl(bundle.md5));
+		System.IO.File.Delete(package.CdnAssetPath(bundle));
+		var lost = Stream.LoadSceneAsync("Battle_unity");
+		Assert.True(Host.RunUntil(() => !lost.keepWaiting, 10));
+		Assert.Contains(errors, e => e.StartsWith("加载场景失败"));
+
 		var unknown = Stream.LoadSceneAsync("Nowhere_unity");
 		Host.Frame();
 		Assert.False(unknown.keepWaiting);

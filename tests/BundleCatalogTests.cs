@@ -85,6 +85,29 @@ public class BundleCatalogTests : HostTest
 	}
 
 	[Fact]
+	public void ARetryLoadsAFileCachedMeanwhileAndALockedFileFails()
+	{
+		byte[] iconBytes = File.ReadAllBytes(package.CdnAssetPath(icons)), uiBytes = File.ReadAllBytes(package.CdnAssetPath(ui));
+		File.Delete(package.CdnAssetPath(icons));
+		File.Delete(package.CdnAssetPath(ui));
+		AssetBundleCatalogMgr catalog = LoadCatalog();
+
+		// The CDN has no file; the prefetch stores it meanwhile, and the retry loads it, in both versions.
+		Task<AssetBundleFileInfo> loading = catalog.LoadAssetBundleAsync("icons.assetbundle");
+		Task<AssetBundle> twin = new ALVELIA.AssetBundleFileInfo { fileName = ui.fileName, md5 = ui.md5 }.LoadAsync();
+		AssetBundleFileInfo.WriteSync(icons.md5, 0, icons.size, iconBytes);
+		AssetBundleFileInfo.WriteSync(ui.md5, 0, ui.size, uiBytes);
+		Assert.Equal("Icon", Await(loading).assetBundle.LoadAsset<TextAsset>("icon").text);
+		Assert.Equal("Title", Await(twin).LoadAsset<TextAsset>("title").text);
+
+		// A cached file that cannot be opened fails the load instead of keeping it waiting.
+		using (new FileStream(AssetBundleFileInfo.GetDiskFileUrl(ui.md5), FileMode.Open, FileAccess.Read, FileShare.None))
+		{
+			Assert.Null(Await(catalog.LoadAssetBundleAsync("ui/main.assetbundle")));
+		}
+	}
+
+	[Fact]
 	public void ReleaseUnusedKeepsWhatWasAskedForSince()
 	{
 		AssetBundleCatalogMgr catalog = LoadCatalog();

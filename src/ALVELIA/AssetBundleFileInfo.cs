@@ -197,14 +197,13 @@ namespace ALVELIA
         }
         /// <summary>
         /// Polling here advances the downloads as a side effect, so the bundle only makes progress
-        /// while something is waiting on it.
+        /// while something is waiting on it. A failure ends the wait too, with assetBundle null.
         /// </summary>
         public override bool keepWaiting
         {
             get
             {
-                UpdateAllDependencies();
-                return !IsAllDependenciesLoaded();
+                return UpdateAllDependencies() == 0 && !IsAllDependenciesLoaded();
             }
         }
         public EDownloadStatus downloadStatus;
@@ -230,8 +229,8 @@ namespace ALVELIA
         }
 
         /// <summary>
-        /// Counts this bundle's own size in the total but never its loaded bytes, and a dependency
-        /// without an active request counts as fully loaded. With size 100 and one finished
+        /// This bundle's loaded bytes count with its dependencies', and a dependency without an
+        /// active request counts as fully loaded. With size 100 not yet loaded and one finished
         /// 300-byte dependency this gives 300/400 = 0.75.
         /// </summary>
         public float percent
@@ -239,7 +238,7 @@ namespace ALVELIA
             get
             {
                 int total = size;
-                int loaded = 0;
+                int loaded = GetLoadedSize();
 
                 foreach (AssetBundleFileInfo info in depList)
                 {
@@ -274,6 +273,7 @@ namespace ALVELIA
                 if (webRequest != null)
                 {
                     webRequest.Abort();
+                    webRequest.Dispose();
                     webRequest = null;
                 }
                 downloadStatus = EDownloadStatus.LoadFailed;
@@ -294,6 +294,7 @@ namespace ALVELIA
             if (webRequest != null)
             {
                 webRequest.Abort();
+                webRequest.Dispose();
                 webRequest = null;
             }
             if (stream != null)
@@ -557,7 +558,11 @@ namespace ALVELIA
             }
             retryCount--;
             Debug.LogError("retry start: leftCount=" + retryCount + ", " + fileName);
-            DownloadStart();
+            // A file already cached or packaged is loaded from there, as LoadAssetBundle does.
+            if (DownloadStart() == null)
+            {
+                LoadAssetBundle();
+            }
         }
 
         /// <summary>
@@ -637,6 +642,7 @@ namespace ALVELIA
                     Debug.LogError(errorMsg);
 
                     // Clearing the request lets Retry's DownloadStart issue a new one.
+                    webRequest.Dispose();
                     webRequest = null;
                     return;
                 }
@@ -654,9 +660,11 @@ namespace ALVELIA
 
                             Debug.LogError(errorMsg);
 
-                            // The bad temp file is removed so the next attempt starts clean.
-                            // webRequest is not cleared on this path.
+                            // The bad temp file is removed and the request cleared, so the next
+                            // attempt downloads again.
                             File.Delete(tmpFile);
+                            webRequest.Dispose();
+                            webRequest = null;
                             return;
                         }
                         // File.Move throws if the target already exists, and the catch below then
@@ -678,6 +686,7 @@ namespace ALVELIA
                     errorMsg = "[AssetBundleFileInfo]download failed file not exist:" + webRequest.url;
                     Debug.LogError(errorMsg);
                 }
+                webRequest.Dispose();
                 webRequest = null;
             }
         }
@@ -740,12 +749,17 @@ namespace ALVELIA
                 {
                     downloadStatus = EDownloadStatus.LoadFailed;
                     errorMsg = "[AssetBundleFileInfo]LoadFromFile failed:" + fileName;
+                    // A stream that gave no bundle is closed, so it does not keep the file locked.
+                    stream?.Close();
+                    stream = null;
                 }
             }
             catch (Exception e)
             {
-                // Exceptions are only logged here and downloadStatus is left as it was.
-                Debug.LogError(e + ", " + fileName);
+                // An exception fails the load as a null bundle does.
+                downloadStatus = EDownloadStatus.LoadFailed;
+                errorMsg = e + ", " + fileName;
+                Debug.LogError(errorMsg);
             }
         }
 
@@ -790,9 +804,9 @@ namespace ALVELIA
                 {
                     Directory.CreateDirectory(dir);
                 }
-                // FileMode.Create truncates any existing file. If Write throws, the stream is left
-                // unclosed.
-                FileStream fileStream = new FileStream(dstFilePath, FileMode.Create, FileAccess.Write);
+                // FileMode.Create truncates any existing file. The stream is closed even if Write
+                // throws.
+                using FileStream fileStream = new FileStream(dstFilePath, FileMode.Create, FileAccess.Write);
                 fileStream.Write(bytes, offset, size);
                 fileStream.Close();
                 return true;

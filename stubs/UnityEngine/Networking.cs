@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -104,6 +104,13 @@ namespace UnityEngine.Networking
             if (mDone) return;
             mCancel.Cancel();
             completion.Wait();
+        }
+
+        /// <summary>Aborts a request still running and frees its cancellation source.</summary>
+        public void Dispose()
+        {
+            Abort();
+            mCancel.Dispose();
         }
 
     }
