@@ -51,6 +51,7 @@ public class AssetBundleBackgroundDownloadThread: MonoBehaviour
             }
             mStatus = EStatus.Idle;
             mWriter = null;
+            mCurWebRequest?.Dispose();
             mCurWebRequest = null;
         }
     }
@@ -79,6 +80,7 @@ public class AssetBundleBackgroundDownloadThread: MonoBehaviour
                 }
             }
             // Cleared so the finished request is handled only once by later Update calls.
+            mCurWebRequest.Dispose();
             mCurWebRequest = null;
         }
     }

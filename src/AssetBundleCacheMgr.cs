@@ -131,8 +131,7 @@ public class AssetBundleCacheMgr : SingletonObject<AssetBundleCacheMgr>, IAssetB
         mWaitingReleaseList.Clear();
         foreach (var pair in mCacheInfoList)
         {
-            // Entries with no bundle, such as ones still loading or failed, are never released
-            // here.
+            // Entries with no bundle, such as ones still loading, are never released here.
             if (pair.Value.ab != null && !pair.Value.marked)
             {
                 mWaitingReleaseList.Add(pair.Value);
@@ -289,9 +288,13 @@ public class AssetBundleCacheMgr : SingletonObject<AssetBundleCacheMgr>, IAssetB
         {
             fileUrl = AssetBundleDownloadAsyncFileWriter.GetDiskFileUrl(cacheInfo.fileInfo.md5);
         }
-        // Status becomes Success even if LoadFromFile returns null, and waiters are still told it
-        // succeeded.
         cacheInfo.ab = UnityEngine.AssetBundle.LoadFromFile(fileUrl);
+        // A file that gives no bundle fails the entry, and its waiters are told so.
+        if (cacheInfo.ab == null)
+        {
+            OnFailed(cacheInfo.fileInfo);
+            return;
+        }
         cacheInfo.status = EAssetBundleLoadStatus.Success;
         cacheInfo.OnSuccess();
     }
@@ -303,6 +306,8 @@ public class AssetBundleCacheMgr : SingletonObject<AssetBundleCacheMgr>, IAssetB
         {
             cacheInfo.status = EAssetBundleLoadStatus.Failed;
             cacheInfo.OnFailed();
+            // Dropped, so a later request loads the bundle again.
+            mCacheInfoList.Remove(fileInfo.md5);
         }
         else
         {

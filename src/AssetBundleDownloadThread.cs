@@ -178,7 +178,7 @@ public class AssetBundleDownloadThread : MonoBehaviour
 	/// </summary>
 	private static bool Finish(ThreadFileGroupInfo.ThreadFileInfo file)
 	{
-		UnityWebRequest webRequest = file.webRequest;
+		using UnityWebRequest webRequest = file.webRequest;
 		if (webRequest.isHttpError || webRequest.isNetworkError)
 		{
 			Debug.LogError("[AssetBundleDownloadThread]download failed:" + webRequest.url + ", " + webRequest.error);

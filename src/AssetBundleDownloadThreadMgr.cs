@@ -134,11 +134,10 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 		}
 		if (mUseNetFS)
 		{
-			// This comparer never returns 0, so files with equal netFileSystemIndex come out in no
-			// fixed order.
+			// Ordered by netFileSystemIndex; equal indexes compare as 0, as List.Sort requires.
 			mCurrentFrameCachedFileInfoList.Sort(delegate(FileInfo info1, FileInfo info2)
 			{
-				return (info1.fileInfo.netFileSystemIndex > info2.fileInfo.netFileSystemIndex) ? 1 : (-1);
+				return info1.fileInfo.netFileSystemIndex.CompareTo(info2.fileInfo.netFileSystemIndex);
 			});
 		}
 		while (mCurrentFrameCachedFileInfoList.Count > 0 && thread != null)

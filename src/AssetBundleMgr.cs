@@ -71,8 +71,11 @@ public class AssetBundleMgr : SingletonObject<AssetBundleMgr>
 	{
 		name = name.ToLower();
 		AssetBundleMainAssetLoader assetBundleMainAssetLoader = LoadAssetBundle(name, isSync: false);
-		assetBundleMainAssetLoader.isScene = true;
-		mSceneLoader = assetBundleMainAssetLoader;
+		if (assetBundleMainAssetLoader != null)
+		{
+			assetBundleMainAssetLoader.isScene = true;
+			mSceneLoader = assetBundleMainAssetLoader;
+		}
 		return assetBundleMainAssetLoader;
 	}
 
@@ -80,10 +83,11 @@ public class AssetBundleMgr : SingletonObject<AssetBundleMgr>
 	{
 		if (mAssetBundleMainAssetLoaderList.TryGetValue(name, out var value))
 		{
-			// A loader still in Loading has its progress set cleared and the main bundle and each
-			// dependency requested again, since OnSuccess counts back up from empty.
-			if (value.status == EAssetBundleLoadStatus.Loading)
+			// A loader still in Loading, or failed, has its progress set cleared and the main bundle
+			// and each dependency requested again, since OnSuccess counts back up from empty.
+			if (value.status != EAssetBundleLoadStatus.Success)
 			{
+				value.status = EAssetBundleLoadStatus.Loading;
 				value.loadedDepAB.Clear();
 				SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(value.fileInfo, value, isSync);
 				foreach (AssetBundleFileInfo dep in value.fileInfo.depList)
