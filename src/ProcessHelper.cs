@@ -10,7 +10,7 @@ public static class ProcessHelper {
     public static int StartProcess(string exePath) {
         try { 
             if (!(string.IsNullOrEmpty(exePath) || !(File.Exists(exePath)))) {
-                var process = Process.Start(exePath);
+                using var process = Process.Start(exePath);
                 if (process != null && (process.HasExited == false))
                     return process.Id;
             }
@@ -25,7 +25,7 @@ public static class ProcessHelper {
             // Runs the executable directly rather than through the shell, so arguments go to it as
             // given.
             if (!(string.IsNullOrEmpty(exePath) || !(File.Exists(exePath)))) {
-                var process = Process.Start(new ProcessStartInfo() {
+                using var process = Process.Start(new ProcessStartInfo() {
                     FileName            = exePath, 
                     Arguments           = arguments ?? string.Empty,
                     UseShellExecute     = false
@@ -51,14 +51,15 @@ public static class ProcessHelper {
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden
             }; 
-            Process.Start(processInfo)?.WaitForExit(); 
+            using var process = Process.Start(processInfo);
+            process?.WaitForExit(); 
         } catch (Exception e) {
             Debug.LogException(e);
         } 
     } 
     public static bool IsGameInstanceRunning(string exeName) {
         try { 
-            var process = Process.Start(new ProcessStartInfo() {
+            using var process = Process.Start(new ProcessStartInfo() {
                 FileName = "tasklist.exe",
                 UseShellExecute = false,
                 CreateNoWindow = true,

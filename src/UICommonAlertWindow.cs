@@ -40,6 +40,8 @@ public class UICommonAlertWindow : MonoBehaviour {
   }
   public void ShowSingleConfirm(string title, string content, Action confirmCallback, string btnName = "",
   bool autoHideAfterConfirm = true) {
+    // An earlier awaitable call still pending is completed as closed before its callbacks go.
+    _closeCallback?.Invoke();
     titleText.text = title;
     contentText.text = content;
     _confirmCallback = confirmCallback;
@@ -54,6 +56,8 @@ public class UICommonAlertWindow : MonoBehaviour {
   public async UniTask<bool> ShowAwaitableSingleConfirm(string title, string content, Action confirmCallback, string btnName = "",
   bool autoHideAfterConfirm = true) {
     var tsc = new UniTaskCompletionSource<bool>();
+    // An earlier awaitable call still pending is completed as closed before its callbacks go.
+    _closeCallback?.Invoke();
     titleText.text = title;
     contentText.text = content;
     // The task is completed before the caller's callback runs; TrySetResult ignores later clicks

@@ -62,7 +62,7 @@ namespace ALVELIA
             // The timestamp suffix makes each URL unique so a cached copy is not returned.
             string versionURL = AppSetting.GetCDN() + channelName + "/pc/" + channelName + "version.yxlr" + Util.TimeStamp();
             Debug.Log("versionURL=" + versionURL);
-            UnityWebRequest webRequest = UnityWebRequest.Get(versionURL);
+            using UnityWebRequest webRequest = UnityWebRequest.Get(versionURL);
             await webRequest.SendWebRequest();
             // On failure mNetVersion and mUpdateType keep their previous values, leaving the
             // update type None.
@@ -89,7 +89,7 @@ namespace ALVELIA
             string url = string.Format("{0}{1}/{2}{3}", AppSetting.GetCDN(), AppSetting.GetChannelName(),
                 "updateinfo.yxlr", Util.TimeStamp());            
             Debug.Log("UpdateInfo=" + url);
-            var webRequest = UnityWebRequest.Get(url);
+            using var webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
             // On failure mUpdateInfo keeps its previous value, unlike the MD5 and hot-update
             // fetches, which reset to empty.
@@ -102,7 +102,7 @@ namespace ALVELIA
             //获取网络apk的md5  后缀为apk.md5
             string url = GetApkDownloadUrl() + ".md5" + Util.TimeStamp();
             Debug.Log("download apk md5:" + url);
-            var webRequest = UnityWebRequest.Get(url);
+            using var webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
             if (webRequest.isDone && !webRequest.isHttpError && !webRequest.isNetworkError) {
                 Debug.Log(webRequest.downloadHandler.text);
@@ -117,7 +117,7 @@ namespace ALVELIA
         public IEnumerator GetGame_VersionYXLR() {
             string url = AppSetting.GetAssetUrl() + AppSetting.GetGameChannelName() + "version.yxlr" + Util.TimeStamp();
             Debug.Log("GetGame_VersionYXLR=" + url);
-            var webRequest = UnityWebRequest.Get(url);
+            using var webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
             if (webRequest.isDone && !webRequest.isHttpError && !webRequest.isNetworkError) {
                 Debug.Log(webRequest.downloadHandler.text);
