@@ -160,7 +160,7 @@ public class AppSetting
 
     public static string GetDefaultApkPatchUrl()
     {
-        return $"{GetCDN()}{GetChannelName()}/{"yxlr.apk"}";
+        return $"{GetCDN()}{GetChannelName()}/{Constant.APK_PATCH_NAME}";
     }
 
     /// <summary>
@@ -337,12 +337,12 @@ public class AppSetting
     /// </summary>
     public static string GetFileSystemNameRuntime()
     {
-        return string.Format("{0}_{1}_{2}", GetChannelName(), Util.GetVersion(), "FileSystem.yxlr");
+        return string.Format("{0}_{1}_{2}", GetChannelName(), Util.GetVersion(), Constant.FILE_SYSTEM_NAME);
     }
 
     public static string GetFileSystemNameMd5Runtime()
     {
-        return string.Format("{0}_{1}_{2}", GetChannelName(), Util.GetVersion(), "FileSystemMd5.yxlr");
+        return string.Format("{0}_{1}_{2}", GetChannelName(), Util.GetVersion(), Constant.FILE_SYSTEM_NAME_MD5);
     }
 
     public static string GetApkPatchFileName()

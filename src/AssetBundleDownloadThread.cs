@@ -11,7 +11,7 @@ public class AssetBundleDownloadThread : MonoBehaviour
 {
 	private const int MAX_GROUP_FILE_COUNT = 5;
 
-	private const int MAX_RETRY_COUNT = 10;
+	public const int MAX_RETRY_COUNT = 10;
 
 	private ThreadFileGroupInfo mCurGroup;
 

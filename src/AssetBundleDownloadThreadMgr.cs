@@ -10,7 +10,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 {
 	private const int MAX_THREAD = 50;
 
-	private List<AssetBundleDownloadThread> mAsyncThreadList = new List<AssetBundleDownloadThread>(50);
+	private List<AssetBundleDownloadThread> mAsyncThreadList = new List<AssetBundleDownloadThread>(MAX_THREAD);
 
 	private Queue<ThreadFileGroupInfo> mGroupList = new Queue<ThreadFileGroupInfo>();
 
@@ -179,7 +179,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 				return mAsyncThread;
 			}
 		}
-		if (mAsyncThreadList.Count < 50)
+		if (mAsyncThreadList.Count < MAX_THREAD)
 		{
 			AssetBundleDownloadThread assetBundleDownloadThread = base.gameObject.AddComponent<AssetBundleDownloadThread>();
 			mAsyncThreadList.Add(assetBundleDownloadThread);
@@ -225,7 +225,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 			if (mGroupList.Count > 0)
 			{
 				ThreadFileGroupInfo threadFileGroupInfo = mGroupList.Peek();
-				if (threadFileGroupInfo.curRetryCount >= 10)
+				if (threadFileGroupInfo.curRetryCount >= AssetBundleDownloadThread.MAX_RETRY_COUNT)
 				{
 					mGroupList.Dequeue();
 				}

@@ -94,17 +94,17 @@ public class AssetBundleFileInfo : CustomYieldInstruction
 
     public bool IsIcon()
     {
-        return fileType == 2;
+        return fileType == (byte)FileType.Icon;
     }
 
     public bool IsSound()
     {
-        return fileType == 3;
+        return fileType == (byte)FileType.Sound;
     }
 
     public bool IsUI()
     {
-        return fileType == 1;
+        return fileType == (byte)FileType.UI;
     }
 
     public string GetDepIndexListString()
@@ -709,19 +709,19 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     public static string GetDiskFileUrl(string md5)
     {
         // Cached files are named by MD5 alone, so identical content is stored once.
-        return string.Format("{0}/{1}/{2}", Application.persistentDataPath, "___Cache", md5);
+        return string.Format("{0}/{1}/{2}", Application.persistentDataPath, Constant.CACHE_DIR_NAME, md5);
     }
 
     public static string GetDiskTempFileUrl(string md5)
     {
-        return string.Format("{0}/{1}/tmp_{2}", Application.persistentDataPath, "___Cache", md5);
+        return string.Format("{0}/{1}/tmp_{2}", Application.persistentDataPath, Constant.CACHE_DIR_NAME, md5);
     }
 
     public static void MakeSureCacheDir()
     {
         try
         {
-            string path = Application.persistentDataPath + "/___Cache";
+            string path = Application.persistentDataPath + "/" + Constant.CACHE_DIR_NAME;
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);

@@ -30,7 +30,7 @@ public class AssetBundleStream : BaseStream
 
 	public static string Path(string streamName)
 	{
-		return Application.persistentDataPath + "/" + streamName + ".assetbundle";
+		return Application.persistentDataPath + "/" + streamName + EXT;
 	}
 
 	/// <summary>
@@ -109,7 +109,7 @@ public class AssetBundleStream : BaseStream
 		{
 			return null;
 		}
-		AssetBundleFileInfo fileInfo = await SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleAsync(assetInfo.bundleName + ".assetbundle");
+		AssetBundleFileInfo fileInfo = await SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleAsync(assetInfo.bundleName + EXT);
 		if (fileInfo != null)
 		{
 			return fileInfo.assetBundle.LoadAsset<T>(assetInfo.name);
@@ -126,7 +126,7 @@ public class AssetBundleStream : BaseStream
 		BundleAssetInfo streamName = mBundleAssets.GetStreamName(key);
 		if (streamName != null)
 		{
-			AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync(streamName.bundleName + ".assetbundle");
+			AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync(streamName.bundleName + EXT);
 			if (assetBundleFileInfo != null)
 			{
 				return assetBundleFileInfo.assetBundle.LoadAsset<T>(streamName.name);
@@ -155,7 +155,7 @@ public class AssetBundleStream : BaseStream
 		if (SingletonObject<AssetBundleCatalogMgr>.Get() != null)
 		{
 			// Catalog lookups use lower-case bundle names.
-			string bundleName = (streamName.bundleName + ".assetbundle").ToLower();
+			string bundleName = (streamName.bundleName + EXT).ToLower();
 			return SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(bundleName) != null;
 		}
 		return false;

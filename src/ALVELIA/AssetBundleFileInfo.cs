@@ -769,19 +769,19 @@ namespace ALVELIA
         /// </summary>
         public static string GetDiskFileUrl(string md5)
         {
-            return string.Format("{0}/{1}/{2}", Application.persistentDataPath, "___Cache", md5);
+            return string.Format("{0}/{1}/{2}", Application.persistentDataPath, Constant.CACHE_DIR_NAME, md5);
         }
 
         public static string GetDiskTempFileUrl(string md5)
         {
-            return string.Format("{0}/{1}/tmp_{2}", Application.persistentDataPath, "___Cache", md5);
+            return string.Format("{0}/{1}/tmp_{2}", Application.persistentDataPath, Constant.CACHE_DIR_NAME, md5);
         }
 
         public static void MakeSureCacheDir()
         {
             try
             {
-                string dir = Application.persistentDataPath + "/___Cache";
+                string dir = Application.persistentDataPath + "/" + Constant.CACHE_DIR_NAME;
                 if (!Directory.Exists(dir))
                 {
                     Directory.CreateDirectory(dir);

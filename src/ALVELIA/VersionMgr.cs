@@ -60,7 +60,7 @@ namespace ALVELIA
 
             string channelName = AppSetting.GetChannelName();
             // The timestamp suffix makes each URL unique so a cached copy is not returned.
-            string versionURL = AppSetting.GetCDN() + channelName + "/pc/" + channelName + "version.yxlr" + Util.TimeStamp();
+            string versionURL = AppSetting.GetCDN() + channelName + "/pc/" + channelName + Constant.VERSION_NAME + Util.TimeStamp();
             Debug.Log("versionURL=" + versionURL);
             using UnityWebRequest webRequest = UnityWebRequest.Get(versionURL);
             await webRequest.SendWebRequest();
@@ -87,7 +87,7 @@ namespace ALVELIA
 
         IEnumerator GetUpdateInfo() {
             string url = string.Format("{0}{1}/{2}{3}", AppSetting.GetCDN(), AppSetting.GetChannelName(),
-                "updateinfo.yxlr", Util.TimeStamp());            
+                Constant.UPDATE_INFO_NAME, Util.TimeStamp());            
             Debug.Log("UpdateInfo=" + url);
             using var webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
@@ -115,7 +115,7 @@ namespace ALVELIA
         }
 
         public IEnumerator GetGame_VersionYXLR() {
-            string url = AppSetting.GetAssetUrl() + AppSetting.GetGameChannelName() + "version.yxlr" + Util.TimeStamp();
+            string url = AppSetting.GetAssetUrl() + AppSetting.GetGameChannelName() + Constant.VERSION_NAME + Util.TimeStamp();
             Debug.Log("GetGame_VersionYXLR=" + url);
             using var webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
