@@ -173,13 +173,12 @@ public class AppSetting
         TextAsset textAsset = Resources.Load<TextAsset>("cdn");
         if (textAsset)
         {
-            string[] array = textAsset.text.Split('|');
-            if (array != null && array.Length != 0)
+            string[] cdnList = textAsset.text.Split('|');
+            if (cdnList != null && cdnList.Length != 0)
             {
-                string[] array2 = array;
-                foreach (string text in array2)
+                foreach (string cdn in cdnList)
                 {
-                    mCDNList.Add(text.Trim());
+                    mCDNList.Add(cdn.Trim());
                 }
             }
         }
@@ -251,10 +250,10 @@ public class AppSetting
     /// </summary>
     public static void LoadClientSettingList(ConfigClientSettingList clientSettingList)
     {
-        TextAsset item = YooAssetHelper.LoadAssetByPath<TextAsset>("clientsetting").Item2;
-        if ((UnityEngine.Object)item != (UnityEngine.Object)null)
+        TextAsset textAsset = YooAssetHelper.LoadAssetByPath<TextAsset>("clientsetting").Item2;
+        if (textAsset != null)
         {
-            clientSettingList.LoadContent("clientsetting", item.text);
+            clientSettingList.LoadContent("clientsetting", textAsset.text);
         }
     }
 

@@ -84,7 +84,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 		{
 			if (mSyncThread == null)
 			{
-				mSyncThread = base.gameObject.AddComponent<AssetBundleDownloadThread>();
+				mSyncThread = gameObject.AddComponent<AssetBundleDownloadThread>();
 			}
 			// The file is dropped from this frame's async batch because the sync path now owns it.
 			int num = FindCurrentFileInfo(fileInfo);
@@ -110,10 +110,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 		}
 		else
 		{
-			FileInfo item = default(FileInfo);
-			item.fileInfo = fileInfo;
-			item.cb = cb;
-			mCurrentFrameCachedFileInfoList.Add(item);
+			mCurrentFrameCachedFileInfoList.Add(new FileInfo { fileInfo = fileInfo, cb = cb });
 		}
 	}
 
@@ -128,7 +125,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 			return;
 		}
 		AssetBundleDownloadThread thread = GetThread();
-		if (!(thread != null))
+		if (thread == null)
 		{
 			return;
 		}
@@ -181,7 +178,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 		}
 		if (mAsyncThreadList.Count < MAX_THREAD)
 		{
-			AssetBundleDownloadThread assetBundleDownloadThread = base.gameObject.AddComponent<AssetBundleDownloadThread>();
+			AssetBundleDownloadThread assetBundleDownloadThread = gameObject.AddComponent<AssetBundleDownloadThread>();
 			mAsyncThreadList.Add(assetBundleDownloadThread);
 			return assetBundleDownloadThread;
 		}
@@ -192,10 +189,10 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 	{
 		if (mBackgroundThread == null)
 		{
-			mBackgroundThread = base.gameObject.AddComponent<AssetBundleBackgroundDownloadThread>();
+			mBackgroundThread = gameObject.AddComponent<AssetBundleBackgroundDownloadThread>();
 		}
 		// Runs at most every 0.1 s of real time, which also paces batch dispatch.
-		if (!(Time.realtimeSinceStartup - mUpdateBackgroundThreadTime <= 0.1f))
+		if (Time.realtimeSinceStartup - mUpdateBackgroundThreadTime > 0.1f)
 		{
 			mUpdateBackgroundThreadTime = Time.realtimeSinceStartup;
 			StartDownloadCurrentFrameCachedFileList();
@@ -219,7 +216,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 	private void RetryGroup()
 	{
 		// Retries are paced at one group per 2 s; a group with 10 or more retries is dropped.
-		if (!(Time.realtimeSinceStartup - mUpdateRetryGroupTime <= 2f))
+		if (Time.realtimeSinceStartup - mUpdateRetryGroupTime > 2f)
 		{
 			mUpdateRetryGroupTime = Time.realtimeSinceStartup;
 			if (mGroupList.Count > 0)

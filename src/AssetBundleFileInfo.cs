@@ -189,9 +189,9 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         JsonData jsonData = new JsonData();
         jsonData["index"] = index;
         jsonData["fileName"] = fileName;
-        jsonData["size"] = (double)((float)size / num);
+        jsonData["size"] = size / num;
         jsonData["md5"] = md5;
-        jsonData["fileType"] = (int)fileType;
+        jsonData["fileType"] = fileType;
         jsonData["enscryptType"] = (int)enscryptType;
         jsonData["enscryptParameter"] = enscryptParameter;
         int num2 = 0;
@@ -206,13 +206,13 @@ public class AssetBundleFileInfo : CustomYieldInstruction
                 JsonData jsonData3 = new JsonData();
                 jsonData3["index"] = depAssetIndex;
                 jsonData3["name"] = assetBundleFileInfo.fileName;
-                jsonData3["size"] = (double)((float)assetBundleFileInfo.size / num);
+                jsonData3["size"] = assetBundleFileInfo.size / num;
                 jsonData2.Add(jsonData3);
             }
         }
         if (jsonData2 != null)
         {
-            jsonData["depSize"] = (double)((float)num2 / num);
+            jsonData["depSize"] = num2 / num;
             jsonData["depList"] = jsonData2;
         }
         return jsonData;

@@ -13,9 +13,9 @@ public class AssetBundleMgr : SingletonObject<AssetBundleMgr>
 	protected override void Awake()
 	{
 		base.Awake();
-		base.gameObject.AddComponent<AssetBundleCacheMgr>();
-		base.gameObject.AddComponent<AssetBundleDownloadThreadMgr>();
-		base.gameObject.AddComponent<AssetBundleCatalogMgr>();
+		gameObject.AddComponent<AssetBundleCacheMgr>();
+		gameObject.AddComponent<AssetBundleDownloadThreadMgr>();
+		gameObject.AddComponent<AssetBundleCatalogMgr>();
 		SingletonObject<AssetBundleCatalogMgr>.Get().Load();
 	}
 

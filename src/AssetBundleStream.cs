@@ -22,7 +22,7 @@ public class AssetBundleStream : BaseStream
 
 	public override void UnloadAll()
 	{
-		if ((bool)SingletonObject<AssetBundleCatalogMgr>.Get())
+		if (SingletonObject<AssetBundleCatalogMgr>.Get())
 		{
 			SingletonObject<AssetBundleCatalogMgr>.Get().Clear();
 		}
@@ -45,8 +45,7 @@ public class AssetBundleStream : BaseStream
 		}
 		try
 		{
-			string key2 = key.ToLower();
-			return Util.MD5Service(key2);
+			return Util.MD5Service(key.ToLower());
 		}
 		catch (Exception ex)
 		{

@@ -34,7 +34,7 @@ public class AssetListDownloader : CustomYieldInstruction
 	/// </summary>
 	public static string GetTotalSizeInString(uint totalSize)
 	{
-		float num = Util.FloatPrecision((float)totalSize / 1048576f, 2);
+		float num = Util.FloatPrecision(totalSize / 1048576f, 2);
 		if (num > 1f)
 		{
 			return num + "M";
@@ -199,8 +199,7 @@ public class AssetListDownloader : CustomYieldInstruction
 						break;
 					}
 					Debug.LogError("CoCheckNetConnectState net disconnected");
-					int num = accumWaitingTime;
-					accumWaitingTime = num + 1;
+					accumWaitingTime++;
 					yield return new WaitForSeconds(1f);
 					// Marks the message window visible after 30 s offline.
 					if (accumWaitingTime == 30)
@@ -243,7 +242,7 @@ public class AssetListDownloader : CustomYieldInstruction
 	private void PreloadAsset(string key)
 	{
 		// This key is never added for preload.
-		if (!(key == "RPGAudioController_prefab"))
+		if (key != "RPGAudioController_prefab")
 		{
 			AssetBundleFileInfo assetBundleFileInfo = SingletonObject<StreamMgr>.Get().GetAssetBundleFileInfo(key);
 			if (assetBundleFileInfo != null)
@@ -304,11 +303,7 @@ public class AssetListDownloader : CustomYieldInstruction
 				if (mInitSize < mTotalSize)
 				{
 					uint curSize = GetCurSize();
-					float num = 1048576f;
-					_ = (float)curSize / num;
-					_ = (float)mTotalSize / num;
-					_ = (float)mInitSize / num;
-					return (float)(curSize - mInitSize) / (float)(mTotalSize - mInitSize);
+					return (float)(curSize - mInitSize) / (mTotalSize - mInitSize);
 				}
 				return 1f;
 			}

@@ -90,7 +90,7 @@ public class ConfigClientSetting : ALVELIA.ConfigRowAutoParse
 	/// </summary>
 	public string GetCatalogOverrideNameDebug()
 	{
-		return $"{"debug_android"}_{version}";
+		return $"debug_android_{version}";
 	}
 
 	public string GetFileSystemNameDebug()
