@@ -40,9 +40,9 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 		{
 			mSyncThread.Stop();
 		}
-		foreach (AssetBundleDownloadThread mAsyncThread in mAsyncThreadList)
+		foreach (AssetBundleDownloadThread thread in mAsyncThreadList)
 		{
-			mAsyncThread.Stop();
+			thread.Stop();
 		}
 	}
 
@@ -60,11 +60,11 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 
 	private AssetBundleDownloadThread FindDownloadingFileThread(AssetBundleFileInfo fileInfo)
 	{
-		foreach (AssetBundleDownloadThread mAsyncThread in mAsyncThreadList)
+		foreach (AssetBundleDownloadThread thread in mAsyncThreadList)
 		{
-			if (mAsyncThread.IsDownloadingFile(fileInfo))
+			if (thread.IsDownloadingFile(fileInfo))
 			{
-				return mAsyncThread;
+				return thread;
 			}
 		}
 		return null;
@@ -87,25 +87,25 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 				mSyncThread = gameObject.AddComponent<AssetBundleDownloadThread>();
 			}
 			// The file is dropped from this frame's async batch because the sync path now owns it.
-			int num = FindCurrentFileInfo(fileInfo);
-			if (num != -1)
+			int index = FindCurrentFileInfo(fileInfo);
+			if (index != -1)
 			{
-				mCurrentFrameCachedFileInfoList.RemoveAt(num);
+				mCurrentFrameCachedFileInfoList.RemoveAt(index);
 			}
 			// If an async worker already has this file in flight, the sync request goes to that
 			// worker rather than starting a second transfer.
-			AssetBundleDownloadThread assetBundleDownloadThread = FindDownloadingFileThread(fileInfo);
-			if (assetBundleDownloadThread == null)
+			AssetBundleDownloadThread thread = FindDownloadingFileThread(fileInfo);
+			if (thread == null)
 			{
-				assetBundleDownloadThread = mSyncThread;
+				thread = mSyncThread;
 			}
 			if (mUseNetFS)
 			{
-				assetBundleDownloadThread.StartDownloadSync(AppSetting.GetAssetUrl() + "netfs.yxlr", fileInfo, cb);
+				thread.StartDownloadSync(AppSetting.GetAssetUrl() + "netfs.yxlr", fileInfo, cb);
 			}
 			else
 			{
-				assetBundleDownloadThread.StartDownloadSync(AppSetting.GetAssetUrl() + fileInfo.GetFileNameWithMd5(), fileInfo, cb);
+				thread.StartDownloadSync(AppSetting.GetAssetUrl() + fileInfo.GetFileNameWithMd5(), fileInfo, cb);
 			}
 		}
 		else
@@ -169,18 +169,18 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 
 	private AssetBundleDownloadThread GetThread()
 	{
-		foreach (AssetBundleDownloadThread mAsyncThread in mAsyncThreadList)
+		foreach (AssetBundleDownloadThread thread in mAsyncThreadList)
 		{
-			if (!mAsyncThread.IsBusy())
+			if (!thread.IsBusy())
 			{
-				return mAsyncThread;
+				return thread;
 			}
 		}
 		if (mAsyncThreadList.Count < MAX_THREAD)
 		{
-			AssetBundleDownloadThread assetBundleDownloadThread = gameObject.AddComponent<AssetBundleDownloadThread>();
-			mAsyncThreadList.Add(assetBundleDownloadThread);
-			return assetBundleDownloadThread;
+			AssetBundleDownloadThread thread = gameObject.AddComponent<AssetBundleDownloadThread>();
+			mAsyncThreadList.Add(thread);
+			return thread;
 		}
 		return null;
 	}
@@ -200,13 +200,13 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 			// and the background worker is idle.
 			if (mGroupList.Count == 0 && !mBackgroundThread.IsBusy())
 			{
-				AssetBundleCatalogMgr assetBundleCatalogMgr = SingletonObject<AssetBundleCatalogMgr>.Get();
-				if (assetBundleCatalogMgr != null)
+				AssetBundleCatalogMgr catalogMgr = SingletonObject<AssetBundleCatalogMgr>.Get();
+				if (catalogMgr != null)
 				{
-					AssetBundleFileInfo assetBundleFileInfo = assetBundleCatalogMgr.PopUnloadedFileInfo();
-					if (assetBundleFileInfo != null)
+					AssetBundleFileInfo fileInfo = catalogMgr.PopUnloadedFileInfo();
+					if (fileInfo != null)
 					{
-						mBackgroundThread.StartDownload(AppSetting.GetAssetUrl() + assetBundleFileInfo.GetFileNameWithMd5(), assetBundleFileInfo);
+						mBackgroundThread.StartDownload(AppSetting.GetAssetUrl() + fileInfo.GetFileNameWithMd5(), fileInfo);
 					}
 				}
 			}
@@ -221,8 +221,8 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 			mUpdateRetryGroupTime = Time.realtimeSinceStartup;
 			if (mGroupList.Count > 0)
 			{
-				ThreadFileGroupInfo threadFileGroupInfo = mGroupList.Peek();
-				if (threadFileGroupInfo.curRetryCount >= AssetBundleDownloadThread.MAX_RETRY_COUNT)
+				ThreadFileGroupInfo group = mGroupList.Peek();
+				if (group.curRetryCount >= AssetBundleDownloadThread.MAX_RETRY_COUNT)
 				{
 					mGroupList.Dequeue();
 				}
@@ -231,7 +231,7 @@ public class AssetBundleDownloadThreadMgr : SingletonObject<AssetBundleDownloadT
 					AssetBundleDownloadThread thread = GetThread();
 					if (thread != null)
 					{
-						thread.RetryGroup(threadFileGroupInfo);
+						thread.RetryGroup(group);
 						// The group is dequeued only after a worker accepts it; with no free
 						// worker it stays at the head for the next tick.
 						mGroupList.Dequeue();

@@ -109,12 +109,12 @@ public class AssetBundleFileInfo : CustomYieldInstruction
 
     public string GetDepIndexListString()
     {
-        string text = "";
+        string str = "";
         foreach (int depAssetIndex in depAssetIndexList)
         {
-            text = text + depAssetIndex + ";";
+            str = str + depAssetIndex + ";";
         }
-        return text;
+        return str;
     }
 
     /// <summary>
@@ -123,10 +123,10 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     /// </summary>
     public string GetFileNameWithMd5()
     {
-        int num = fileName.LastIndexOf('.');
-        if (num != -1)
+        int pos = fileName.LastIndexOf('.');
+        if (pos != -1)
         {
-            return fileName.Insert(num, "_md5_" + md5);
+            return fileName.Insert(pos, "_md5_" + md5);
         }
         Debug.LogError("GetFileNameWithMd5 is wrong:" + fileName);
         return "";
@@ -168,12 +168,12 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         fileType = reader.ReadByte();
         enscryptType = (EscryptType)reader.ReadInt32();
         enscryptParameter = reader.ReadInt32();
-        int num = reader.ReadInt32();
-        if (num <= 0)
+        int depAssetCount = reader.ReadInt32();
+        if (depAssetCount <= 0)
         {
             return;
         }
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < depAssetCount; i++)
         {
             depAssetIndexList.Add(reader.ReadInt32());
         }
@@ -185,37 +185,37 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     /// </summary>
     public JsonData ToJson(List<AssetBundleFileInfo> fileList)
     {
-        float num = 1048576f;
-        JsonData jsonData = new JsonData();
-        jsonData["index"] = index;
-        jsonData["fileName"] = fileName;
-        jsonData["size"] = size / num;
-        jsonData["md5"] = md5;
-        jsonData["fileType"] = fileType;
-        jsonData["enscryptType"] = (int)enscryptType;
-        jsonData["enscryptParameter"] = enscryptParameter;
-        int num2 = 0;
-        JsonData jsonData2 = null;
+        float mb = 1048576f;
+        JsonData data = new JsonData();
+        data["index"] = index;
+        data["fileName"] = fileName;
+        data["size"] = size / mb;
+        data["md5"] = md5;
+        data["fileType"] = fileType;
+        data["enscryptType"] = (int)enscryptType;
+        data["enscryptParameter"] = enscryptParameter;
+        int totalDepSize = 0;
+        JsonData dataDepList = null;
         if (depAssetIndexList.Count > 0)
         {
-            jsonData2 = new JsonData();
+            dataDepList = new JsonData();
             foreach (int depAssetIndex in depAssetIndexList)
             {
-                AssetBundleFileInfo assetBundleFileInfo = fileList[depAssetIndex];
-                num2 += assetBundleFileInfo.size;
-                JsonData jsonData3 = new JsonData();
-                jsonData3["index"] = depAssetIndex;
-                jsonData3["name"] = assetBundleFileInfo.fileName;
-                jsonData3["size"] = assetBundleFileInfo.size / num;
-                jsonData2.Add(jsonData3);
+                AssetBundleFileInfo fileInfo = fileList[depAssetIndex];
+                totalDepSize += fileInfo.size;
+                JsonData dataAsset = new JsonData();
+                dataAsset["index"] = depAssetIndex;
+                dataAsset["name"] = fileInfo.fileName;
+                dataAsset["size"] = fileInfo.size / mb;
+                dataDepList.Add(dataAsset);
             }
         }
-        if (jsonData2 != null)
+        if (dataDepList != null)
         {
-            jsonData["depSize"] = num2 / num;
-            jsonData["depList"] = jsonData2;
+            data["depSize"] = totalDepSize / mb;
+            data["depList"] = dataDepList;
         }
-        return jsonData;
+        return data;
     }
 
     /// <summary>
@@ -250,21 +250,21 @@ public class AssetBundleFileInfo : CustomYieldInstruction
     {
         get
         {
-            int num = size;
-            int num2 = GetLoadedSize();
+            int total = size;
+            int loaded = GetLoadedSize();
             foreach (AssetBundleFileInfo dep in depList)
             {
-                num += dep.size;
+                total += dep.size;
                 if (dep.webRequest != null)
                 {
-                    num2 += (int)dep.webRequest.downloadedBytes;
+                    loaded += (int)dep.webRequest.downloadedBytes;
                 }
                 else
                 {
-                    num2 += dep.size;
+                    loaded += dep.size;
                 }
             }
-            return (float)num2 / (float)num;
+            return (float)loaded / (float)total;
         }
     }
 
@@ -321,10 +321,10 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         {
             return assetBundle;
         }
-        float realtimeSinceStartup = Time.realtimeSinceStartup;
+        float beginTime = Time.realtimeSinceStartup;
         do
         {
-            if (Time.realtimeSinceStartup - realtimeSinceStartup > 10f)
+            if (Time.realtimeSinceStartup - beginTime > 10f)
             {
                 Debug.LogError("LoadSync failed: use time more then 10 seconds, " + fileName);
                 break;
@@ -546,14 +546,14 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         {
             return webRequest;
         }
-        string text = AppSetting.GetAssetUrl() + GetFileNameWithMd5();
+        string url = AppSetting.GetAssetUrl() + GetFileNameWithMd5();
         // For Xor or Des bundles found in the package, the file is "downloaded" from
         // StreamingAssets into the cache instead of the CDN.
         if (IsABExistInPkg())
         {
-            text = string.Format("{0}/LocalAssets/{1}", Application.streamingAssetsPath, fileNameWithMd5);
+            url = string.Format("{0}/LocalAssets/{1}", Application.streamingAssetsPath, fileNameWithMd5);
         }
-        webRequest = UnityWebRequest.Get(text);
+        webRequest = UnityWebRequest.Get(url);
         // Writes to a tmp_ file first, so a partial download never appears under the final cache
         // name.
         webRequest.downloadHandler = new DownloadHandlerFile(GetDiskTempFileUrl(md5), false);
@@ -588,11 +588,11 @@ public class AssetBundleFileInfo : CustomYieldInstruction
         {
             try
             {
-                string fileMd5FromStream = Util.GetFileMd5FromStream(diskTempFileUrl);
-                if (fileMd5FromStream != md5)
+                string netMd5 = Util.GetFileMd5FromStream(diskTempFileUrl);
+                if (netMd5 != md5)
                 {
                     downloadStatus = EDownloadStatus.LoadFailed;
-                    errorMsg = "[AssetBundleFileInfo]download file failed MD5 not equal:net" + fileMd5FromStream + ", espect=" + md5;
+                    errorMsg = "[AssetBundleFileInfo]download file failed MD5 not equal:net" + netMd5 + ", espect=" + md5;
                     Debug.LogError(errorMsg);
                     // On an MD5 mismatch the temp file is deleted and the request dropped, so
                     // Retry's DownloadStart downloads again.

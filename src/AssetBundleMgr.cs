@@ -25,18 +25,18 @@ public class AssetBundleMgr : SingletonObject<AssetBundleMgr>
 	/// </summary>
 	public void ReleaseUnused()
 	{
-		int num = SingletonObject<AssetBundleCacheMgr>.Get().BeginMark();
-		foreach (KeyValuePair<string, AssetBundleMainAssetLoader> item in mAssetBundleMainAssetLoaderList)
+		int prevTotal = SingletonObject<AssetBundleCacheMgr>.Get().BeginMark();
+		foreach (KeyValuePair<string, AssetBundleMainAssetLoader> pair in mAssetBundleMainAssetLoaderList)
 		{
-			AssetBundleMainAssetLoader value = item.Value;
-			SingletonObject<AssetBundleCacheMgr>.Get().Mark(value.fileInfo.md5);
-			foreach (AssetBundleFileInfo dep in value.fileInfo.depList)
+			AssetBundleMainAssetLoader loader = pair.Value;
+			SingletonObject<AssetBundleCacheMgr>.Get().Mark(loader.fileInfo.md5);
+			foreach (AssetBundleFileInfo dep in loader.fileInfo.depList)
 			{
 				SingletonObject<AssetBundleCacheMgr>.Get().Mark(dep.md5);
 			}
 		}
-		int num2 = SingletonObject<AssetBundleCacheMgr>.Get().EndMark();
-		UnityEngine.Debug.LogFormat("release ab prevTotal={0}, releaseCount={1}", num, num2);
+		int releaseCount = SingletonObject<AssetBundleCacheMgr>.Get().EndMark();
+		UnityEngine.Debug.LogFormat("release ab prevTotal={0}, releaseCount={1}", prevTotal, releaseCount);
 	}
 
 	/// <summary>
@@ -70,45 +70,45 @@ public class AssetBundleMgr : SingletonObject<AssetBundleMgr>
 	public AssetBundleMainAssetLoader LoadSceneAssetBundleAsync(string name)
 	{
 		name = name.ToLower();
-		AssetBundleMainAssetLoader assetBundleMainAssetLoader = LoadAssetBundle(name, isSync: false);
-		if (assetBundleMainAssetLoader != null)
+		AssetBundleMainAssetLoader loader = LoadAssetBundle(name, isSync: false);
+		if (loader != null)
 		{
-			assetBundleMainAssetLoader.isScene = true;
-			mSceneLoader = assetBundleMainAssetLoader;
+			loader.isScene = true;
+			mSceneLoader = loader;
 		}
-		return assetBundleMainAssetLoader;
+		return loader;
 	}
 
 	private AssetBundleMainAssetLoader LoadAssetBundle(string name, bool isSync)
 	{
-		if (mAssetBundleMainAssetLoaderList.TryGetValue(name, out var value))
+		if (mAssetBundleMainAssetLoaderList.TryGetValue(name, out var loader))
 		{
 			// A loader still in Loading, or failed, has its progress set cleared and the main bundle
 			// and each dependency requested again, since OnSuccess counts back up from empty.
-			if (value.status != EAssetBundleLoadStatus.Success)
+			if (loader.status != EAssetBundleLoadStatus.Success)
 			{
-				value.status = EAssetBundleLoadStatus.Loading;
-				value.loadedDepAB.Clear();
-				SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(value.fileInfo, value, isSync);
-				foreach (AssetBundleFileInfo dep in value.fileInfo.depList)
+				loader.status = EAssetBundleLoadStatus.Loading;
+				loader.loadedDepAB.Clear();
+				SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(loader.fileInfo, loader, isSync);
+				foreach (AssetBundleFileInfo dep in loader.fileInfo.depList)
 				{
-					SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(dep, value, isSync);
+					SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(dep, loader, isSync);
 				}
 			}
-			return value;
+			return loader;
 		}
-		AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(name);
-		if (assetBundleFileInfo != null)
+		AssetBundleFileInfo fileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(name);
+		if (fileInfo != null)
 		{
-			value = new AssetBundleMainAssetLoader();
-			value.fileInfo = assetBundleFileInfo;
-			mAssetBundleMainAssetLoaderList.Add(name, value);
-			SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(assetBundleFileInfo, value, isSync);
-			foreach (AssetBundleFileInfo dep in assetBundleFileInfo.depList)
+			loader = new AssetBundleMainAssetLoader();
+			loader.fileInfo = fileInfo;
+			mAssetBundleMainAssetLoaderList.Add(name, loader);
+			SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(fileInfo, loader, isSync);
+			foreach (AssetBundleFileInfo dep in fileInfo.depList)
 			{
-				SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(dep, value, isSync);
+				SingletonObject<AssetBundleCacheMgr>.Get().LoadAssetBundle(dep, loader, isSync);
 			}
-			return value;
+			return loader;
 		}
 		UnityEngine.Debug.LogErrorFormat("AssetBundleMgr LoadAssetBundle:{0}, file info not found", name);
 		return null;

@@ -122,13 +122,13 @@ public class AssetBundleStream : BaseStream
 		{
 			Debug.Log("");
 		}
-		BundleAssetInfo streamName = mBundleAssets.GetStreamName(key);
-		if (streamName != null)
+		BundleAssetInfo assetInfo = mBundleAssets.GetStreamName(key);
+		if (assetInfo != null)
 		{
-			AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync(streamName.bundleName + EXT);
-			if (assetBundleFileInfo != null)
+			AssetBundleFileInfo fileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync(assetInfo.bundleName + EXT);
+			if (fileInfo != null)
 			{
-				return assetBundleFileInfo.assetBundle.LoadAsset<T>(streamName.name);
+				return fileInfo.assetBundle.LoadAsset<T>(assetInfo.name);
 			}
 		}
 		return null;
@@ -136,25 +136,25 @@ public class AssetBundleStream : BaseStream
 
 	public override TextAsset GetLuaAsset(string key)
 	{
-		AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync("lua.assetbundle");
-		if (assetBundleFileInfo != null)
+		AssetBundleFileInfo fileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync("lua.assetbundle");
+		if (fileInfo != null)
 		{
-			return assetBundleFileInfo.assetBundle.LoadAsset<TextAsset>(key);
+			return fileInfo.assetBundle.LoadAsset<TextAsset>(key);
 		}
 		return null;
 	}
 
 	public override async Task<bool> IsAssetExistsAsync(string key)
 	{
-		BundleAssetInfo streamName = mBundleAssets.GetStreamName(key);
-		if (streamName == null)
+		BundleAssetInfo assetInfo = mBundleAssets.GetStreamName(key);
+		if (assetInfo == null)
 		{
 			return false;
 		}
 		if (SingletonObject<AssetBundleCatalogMgr>.Get() != null)
 		{
 			// Catalog lookups use lower-case bundle names.
-			string bundleName = (streamName.bundleName + EXT).ToLower();
+			string bundleName = (assetInfo.bundleName + EXT).ToLower();
 			return SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(bundleName) != null;
 		}
 		return false;
@@ -162,12 +162,12 @@ public class AssetBundleStream : BaseStream
 
 	public override AssetBundleFileInfo GetAssetBundleFileInfo(string key)
 	{
-		BundleAssetInfo streamName = mBundleAssets.GetStreamName(key);
-		if (streamName == null)
+		BundleAssetInfo assetInfo = mBundleAssets.GetStreamName(key);
+		if (assetInfo == null)
 		{
 			return null;
 		}
-		return SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(streamName.bundleName + EXT);
+		return SingletonObject<AssetBundleCatalogMgr>.Get().FindInfo(assetInfo.bundleName + EXT);
 	}
 
 	public override Coroutine LoadLuaScripts(float basePercent, float totalPercent, Action<float, float, float> cb, List<TextAsset> luaList)
@@ -205,10 +205,10 @@ public class AssetBundleStream : BaseStream
 	public override void LoadBundleAssets()
 	{
 		mBundleAssets = new BundleAssets();
-		AssetBundleFileInfo assetBundleFileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync("Bundles.assetbundle");
-		if (assetBundleFileInfo != null)
+		AssetBundleFileInfo fileInfo = SingletonObject<AssetBundleCatalogMgr>.Get().LoadAssetBundleSync("Bundles.assetbundle");
+		if (fileInfo != null)
 		{
-			TextAsset textAsset = assetBundleFileInfo.assetBundle.LoadAsset<TextAsset>("bundle_assets");
+			TextAsset textAsset = fileInfo.assetBundle.LoadAsset<TextAsset>("bundle_assets");
 			if (textAsset != null)
 			{
 				mBundleAssets.Load(textAsset);

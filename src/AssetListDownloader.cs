@@ -34,12 +34,12 @@ public class AssetListDownloader : CustomYieldInstruction
 	/// </summary>
 	public static string GetTotalSizeInString(uint totalSize)
 	{
-		float num = Util.FloatPrecision(totalSize / 1048576f, 2);
-		if (num > 1f)
+		float sizeInMB = Util.FloatPrecision(totalSize / 1048576f, 2);
+		if (sizeInMB > 1f)
 		{
-			return num + "M";
+			return sizeInMB + "M";
 		}
-		return num * 1024f + "K";
+		return sizeInMB * 1024f + "K";
 	}
 
 	/// <summary>
@@ -91,11 +91,11 @@ public class AssetListDownloader : CustomYieldInstruction
 	{
 		mStarted = true;
 		SetMaxWaitingTime(300f);
-		foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+		foreach (AssetBundleFileInfo info in mABCacheInfoList)
 		{
 			// Sizes are summed in uint, so totals over 4 GiB wrap.
-			mTotalSize += (uint)mABCacheInfo.size;
-			mABCacheInfo.InitDownloadStatus();
+			mTotalSize += (uint)info.size;
+			info.InitDownloadStatus();
 		}
 		mInitSize = GetCurSize();
 		mKeepWaiting = !IsAllFinished();
@@ -106,17 +106,17 @@ public class AssetListDownloader : CustomYieldInstruction
 
 	private System.Collections.IEnumerator CoDownloadStart()
 	{
-		foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+		foreach (AssetBundleFileInfo info in mABCacheInfoList)
 		{
-			if (mABCacheInfo.downloadStatus != AssetBundleFileInfo.EDownloadStatus.LoadSuccess)
+			if (info.downloadStatus != AssetBundleFileInfo.EDownloadStatus.LoadSuccess)
 			{
 				if (mIsNetworkLost)
 				{
-					mABCacheInfo.CancelLoading();
+					info.CancelLoading();
 				}
 				else
 				{
-					mABCacheInfo.DownloadStart();
+					info.DownloadStart();
 					// Starts are spaced 0.1 s apart.
 					yield return new WaitForSeconds(0.1f);
 				}
@@ -175,9 +175,9 @@ public class AssetListDownloader : CustomYieldInstruction
 			if (!AssetBundleCatalogMgr.IsNetConnected())
 			{
 				mIsNetworkLost = true;
-				foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+				foreach (AssetBundleFileInfo info in mABCacheInfoList)
 				{
-					mABCacheInfo.CancelLoading();
+					info.CancelLoading();
 				}
 				int accumWaitingTime = 0;
 				bool msgWindowIsVisible = false;
@@ -186,11 +186,11 @@ public class AssetListDownloader : CustomYieldInstruction
 					if (AssetBundleCatalogMgr.IsNetConnected())
 					{
 						mIsNetworkLost = false;
-						foreach (AssetBundleFileInfo mABCacheInfo2 in mABCacheInfoList)
+						foreach (AssetBundleFileInfo info in mABCacheInfoList)
 						{
 							// After reconnecting, every file gets 5 retries again and restarts.
-							mABCacheInfo2.retryCount = 5;
-							mABCacheInfo2.DownloadStart();
+							info.retryCount = 5;
+							info.DownloadStart();
 						}
 						if (msgWindowIsVisible)
 						{
@@ -210,19 +210,19 @@ public class AssetListDownloader : CustomYieldInstruction
 				continue;
 			}
 			bool retry = false;
-			foreach (AssetBundleFileInfo mABCacheInfo3 in mABCacheInfoList)
+			foreach (AssetBundleFileInfo info in mABCacheInfoList)
 			{
-				if (mABCacheInfo3.downloadStatus == AssetBundleFileInfo.EDownloadStatus.Loading)
+				if (info.downloadStatus == AssetBundleFileInfo.EDownloadStatus.Loading)
 				{
-					mABCacheInfo3.CancelLoading();
-					mABCacheInfo3.Retry();
+					info.CancelLoading();
+					info.Retry();
 					retry = true;
 				}
 				// Stalled downloads are cancelled and retried; failed ones retry only while
 				// retries remain. When none remain the wait ends, even if incomplete.
-				if (mABCacheInfo3.downloadStatus == AssetBundleFileInfo.EDownloadStatus.LoadFailed && mABCacheInfo3.retryCount > 0)
+				if (info.downloadStatus == AssetBundleFileInfo.EDownloadStatus.LoadFailed && info.retryCount > 0)
 				{
-					mABCacheInfo3.Retry();
+					info.Retry();
 					retry = true;
 				}
 			}
@@ -264,12 +264,12 @@ public class AssetListDownloader : CustomYieldInstruction
 
 	private uint GetCurSize()
 	{
-		uint num = 0u;
-		foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+		uint size = 0u;
+		foreach (AssetBundleFileInfo info in mABCacheInfoList)
 		{
-			num += (uint)mABCacheInfo.GetLoadedSize();
+			size += (uint)info.GetLoadedSize();
 		}
-		return num;
+		return size;
 	}
 
 	/// <summary>
@@ -284,9 +284,9 @@ public class AssetListDownloader : CustomYieldInstruction
 				Debug.LogError("AssetListDownloader should call [DownloadStart] first");
 				return false;
 			}
-			foreach (AssetBundleFileInfo mABCacheInfo in mABCacheInfoList)
+			foreach (AssetBundleFileInfo info in mABCacheInfoList)
 			{
-				mABCacheInfo.DownloadUpdate();
+				info.DownloadUpdate();
 			}
 			return mKeepWaiting;
 		}

@@ -26,9 +26,9 @@ public class AsyncAssetPreloaderList : CustomYieldInstruction
 			{
 				return false;
 			}
-			foreach (AssetBundleCacheInfo mABCacheInfo in mABCacheInfoList)
+			foreach (AssetBundleCacheInfo info in mABCacheInfoList)
 			{
-				if (mABCacheInfo.status == EAssetBundleLoadStatus.Loading)
+				if (info.status == EAssetBundleLoadStatus.Loading)
 				{
 					return true;
 				}
@@ -43,13 +43,13 @@ public class AsyncAssetPreloaderList : CustomYieldInstruction
 		{
 			if (mABCacheInfoList.Count > 0)
 			{
-				int num = 0;
-				foreach (AssetBundleCacheInfo mABCacheInfo in mABCacheInfoList)
+				int loadedSize = 0;
+				foreach (AssetBundleCacheInfo info in mABCacheInfoList)
 				{
-					num += mABCacheInfo.GetLoadedSize();
+					loadedSize += info.GetLoadedSize();
 				}
 				// mTotalSize is never set in this class, so it stays 0 here.
-				return (float)num / mTotalSize;
+				return (float)loadedSize / mTotalSize;
 			}
 			return 0f;
 		}

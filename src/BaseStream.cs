@@ -10,8 +10,8 @@ public class BaseStream
 
 	public virtual void Init(GameObject rootObj)
 	{
-		string text = AppSetting.GetCDN() + "asset";
-		Debug.Log("CDN=" + text);
+		string cdn = AppSetting.GetCDN() + "asset";
+		Debug.Log("CDN=" + cdn);
 	}
 
 	public virtual void UnloadAll()
@@ -23,12 +23,12 @@ public class BaseStream
 	/// </summary>
 	protected string ToFullPath(string key)
 	{
-		BundleAssetInfo streamName = mBundleAssets.GetStreamName(key);
-		if (streamName == null)
+		BundleAssetInfo assetInfo = mBundleAssets.GetStreamName(key);
+		if (assetInfo == null)
 		{
 			return "";
 		}
-		return streamName.bundleName;
+		return assetInfo.bundleName;
 	}
 
 	/// <summary>

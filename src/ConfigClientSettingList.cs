@@ -8,11 +8,11 @@ public class ConfigClientSettingList : TConfigList<ConfigClientSetting>
 	/// </summary>
 	public ConfigClientSetting FindClientSetting(string name)
 	{
-		foreach (ConfigClientSetting value in values)
+		foreach (ConfigClientSetting setting in values)
 		{
-			if (value.name == name)
+			if (setting.name == name)
 			{
-				return value;
+				return setting;
 			}
 		}
 		return null;

@@ -330,8 +330,8 @@ namespace ALVELIA
                     Debug.LogError("LoadSync failed: use time more then 10 seconds, " + fileName);
                     break;
                 }
-                int num = UpdateAllDependencies();
-                if (num > 0)
+                int failedCount = UpdateAllDependencies();
+                if (failedCount > 0)
                 {
                     break;
                 }
