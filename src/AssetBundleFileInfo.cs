@@ -264,7 +264,7 @@ public class AssetBundleFileInfo : CustomYieldInstruction
                     loaded += dep.size;
                 }
             }
-            return (float)loaded / (float)total;
+            return (float)loaded / total;
         }
     }
 

@@ -44,5 +44,5 @@ public class AssetBundleMainAssetLoader : AssetBundleLoader, IAssetBundleLoader
 	/// <summary>
 	/// Loaded bundles against the main bundle plus its dependencies.
 	/// </summary>
-	public float percent => (float)loadedDepAB.Count / (float)(fileInfo.depAssetIndexList.Count + 1);
+	public float percent => (float)loadedDepAB.Count / (fileInfo.depAssetIndexList.Count + 1);
 }

@@ -253,7 +253,7 @@ namespace ALVELIA
                     }
                 }
 
-                return (float)loaded / (float)total;
+                return (float)loaded / total;
             }
         }
 
